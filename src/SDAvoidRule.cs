@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Checks dialog input text and returns a string result.
+/// </summary>
+public delegate string StringDialogMessageValidate( string inputText );
