@@ -139,8 +139,6 @@ public class NGUIScreen_GenericDialog : NGUIScreen_Base
 	
 	void onClickOK(GameObject obj)
 	{
-		gameObject.SetActive(false);
-		
 		// The validator may open a new dialog from inside its call; the reference check skips the
 		// reset in that case.
 		if(onOKInputMessage != null)

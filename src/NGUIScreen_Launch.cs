@@ -382,6 +382,8 @@ public class NGUIScreen_Launch : NGUIScreen_Base
 	IEnumerator DoIntroDialogs()
 	{
 		Debug.Log("DoIntroDialogs");
+		while(!GameState.loadSequenceDone)
+			yield return null;
 		
 		Game().sessionPlayOffline = true; // work in 'offline mode'
 		

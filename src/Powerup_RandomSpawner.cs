@@ -247,7 +247,7 @@ public class Powerup_RandomSpawner : SpawnObjectScriptBase
         }
 
 		
-		if (player && info.mRequiredItemUnlock != ItemID.None && !playerHasItemUnlocked)
+		if (player && info.mRequiredItemUnlock != ItemID.Undefined && !playerHasItemUnlocked)
 		{
 			return false;
 		}

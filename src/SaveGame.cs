@@ -495,6 +495,7 @@ public class SaveGame : MonoBehaviour
 			yield return GameState.Instance().StartCoroutine( Platform.DoSaveLocal( saveData, () => {
 				saveSucceeded = true;
 			}));
+			if( saveSucceeded ) { GameState.Instance().SendMessage("SettingsSaved"); }
 
 			// if successful, try cloud save
 			if( saveSucceeded && saveOnline )

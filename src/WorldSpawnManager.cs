@@ -982,14 +982,14 @@ public class WorldSpawnManager : MonoBehaviour
 		// don't spawn the bubble shield if we're mostly through the active rotation
 		Powerup powerup = info.Prefab.GetComponent<Powerup>();
 		if(powerup != null &&
-		   powerup.mType == Powerup.PowerupType.PT_Bubble_Shield &&
+		   powerup.mType == Powerup.PowerupType.PT_Shield &&
 		   GameState.Instance().GetRotationPct() < 0.15f)
 		{
 			return false;
 		}
 		
 		// spawn requirements for unlockable stuff
-		if(info.mRequiredItemUnlock != ItemID.None && 
+		if(info.mRequiredItemUnlock != ItemID.Undefined && 
 		   !mPlayer.StatsLogic().IsItemUnlocked(mPlayer.Stats(), info.mRequiredItemUnlock))
 		{
 			return false;
@@ -1695,7 +1695,7 @@ public class WorldSpawnManager : MonoBehaviour
 		return null;
 	}
 	
-	public void RecycleBuildingIntoBucket(SpawnObjectScriptBase building, int classIdx, bool notifyRecycle, bool deferDisable)
+	public void RecycleBuildingIntoBucket(SpawnObjectScriptBase building, int classIdx, bool notifyRecycle, bool deferDisable = false)
 	{
 		if(!building)
 			return;

@@ -1,0 +1,26 @@
+using UnityEngine;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Spawns one object of the referenced class at the source object's position plus offset.
+/// </summary>
+[System.Serializable]
+public class GE_Spawn : GameEventBase
+{
+	public SpawnObjRef spawnObjRef = new SpawnObjRef();
+	public Vector3Serialized offset = new Vector3Serialized();
+
+	public override void Execute(SpawnObjectScriptBase source)
+	{
+		WorldSpawnManager sm = GameState.Instance().spawnManager;
+		int classIdx = GameState.Instance().worldDef.GetSpawnObjectIndex(spawnObjRef.objectID);
+		if (classIdx < 0)
+		{
+			Debug.LogWarning("GE_Spawn: unknown object id " + spawnObjRef.objectID);
+			return;
+		}
+		SpawnObjectScriptBase obj = sm.GetBuildingFromBucket(classIdx, source.transform.position + offset.ToVector(), Quaternion.identity);
+		if (obj)
+			sm.AddRoundCleanupObj(obj.gameObject);
+	}
+}

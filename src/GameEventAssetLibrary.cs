@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Assets that game events refer to.
+/// </summary>
+public class GameEventAssetLibrary : MonoBehaviour
+{
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Callback of a generic dialog button.
+/// </summary>
+public delegate void GenericDialogMessage();

@@ -1,0 +1,6 @@
+/// <summary>
+/// Passed to IScreen.Process; it carries nothing.
+/// </summary>
+public class MenuStack
+{
+}

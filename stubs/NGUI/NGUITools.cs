@@ -1,0 +1,17 @@
+// Stand-in for NGUI's NGUITools helpers.
+using UnityEngine;
+
+public static class NGUITools
+{
+	public static GameObject AddChild(GameObject parent, GameObject prefab)
+	{
+		GameObject go = (GameObject)Object.Instantiate(prefab);
+		Transform t = go.transform;
+		t.parent = parent.transform;
+		t.localPosition = Vector3.zero;
+		t.localRotation = Quaternion.identity;
+		t.localScale = Vector3.one;
+		go.layer = parent.layer;
+		return go;
+	}
+}
