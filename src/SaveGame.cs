@@ -64,6 +64,7 @@ public class SaveGame : MonoBehaviour
 		if( loadedSaveVersion != globalSaveVersion )
 		{
 			// overwrote an old version with default values
+			ResetKeys();
 			saveVersionWasReset = true;
 		}
 		// Written back at once so the next save carries the current version.

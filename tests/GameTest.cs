@@ -28,6 +28,9 @@ public abstract class GameTest : IDisposable
 	{
 		EngineLoop.Reset();
 		GameState.loadSequenceDone = false;
+		// statics that outlive EngineLoop.Reset: the powerup pools hold the last start's (destroyed) pickups
+		typeof(Powerup_RandomSpawner).GetField("mPowerupPools", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		Powerup_RandomSpawner.lastTimeUsedRegionWarp = 0;
 		UICamera.disableInput = false;
 		UICamera.selectedObject = null;
 		Debug.isDebugBuild = debug;
