@@ -122,9 +122,11 @@ public class PortalAndEditorTests : GameTest
 		StartRound(true);
 		PlayerPrefs.SetInt("t4_key", 1);
 		game.mStats.Level = 5;
+		SaveGame.SetLong("LocalHighscore", 99);
 		Run("press R");
 		Assert.Equal(-1, PlayerPrefs.GetInt("t4_key", -1));
 		Assert.Equal(1, game.mStats.Level);
+		Assert.Equal(0L, SaveGame.GetLong("LocalHighscore", -1));
 
 		Camera hud = NGUIManager.Instance().GetComponent<Camera>();
 		Run("press H");

@@ -219,37 +219,4 @@ public class RoundEndTests : GameTest
 		Assert.Equal(5000000000L, SaveGame.GetLong("LocalHighscore", 0));
 		Assert.Equal(0.5f, game.mOptions.mMusicVolume);
 	}
-
-	[Fact]
-	public void ChangedSaveVersion_IsResetAndNoticed()
-	{
-		PlayerPrefs.SetInt("gameversion", 7);
-		PlayerPrefs.SetInt(PlayerStats.STATNAME_LEVEL, 6);
-		try
-		{
-			Run("wait 7");
-			Assert.Contains("label DialogTitle: Save File Reset", Output);
-			Assert.Equal(1, Stats.Level);
-		}
-		finally
-		{
-			SaveGame.saveVersionWasReset = false;
-		}
-	}
-
-	[Fact]
-	public void DebugKeyR_ResetsEverything()
-	{
-		Restart(debug: true);
-		Run("wait 5");
-		Stats.Level = 4;
-		SaveGame.SetLong("LocalHighscore", 99);
-		Logic.SaveToDisk(Stats, false);
-		Run("wait 0.1");
-		Assert.Equal(4, PlayerPrefs.GetInt(PlayerStats.STATNAME_LEVEL));
-		Run("press R");
-		Assert.Equal(1, Stats.Level);
-		Assert.Equal(0, PlayerPrefs.GetInt(PlayerStats.STATNAME_LEVEL));
-		Assert.Equal(0L, SaveGame.GetLong("LocalHighscore", -1));
-	}
 }

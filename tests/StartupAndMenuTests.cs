@@ -80,11 +80,13 @@ public class StartupAndMenuTests : GameTest
 	[Fact]
 	public void LaunchButtonsOpenTheirScreensAndMenuBackReturnsAfterTheSaveResetNotice()
 	{
-		// A save of another version: the notice holds the launch menu until its OK is clicked.
+		// A save of another version is reset, and the notice holds the launch menu until its OK is clicked.
 		PlayerPrefs.SetInt("gameversion", 7);
+		PlayerPrefs.SetInt(PlayerStats.STATNAME_LEVEL, 6);
 		try
 		{
 			Run("wait 6");
+			Assert.Equal(1, game.mStats.Level);
 			Assert.Equal(StringManager.GetString("promptHdr_SaveFileReset", false), Text("DialogTitle"));
 			Assert.Equal(StringManager.GetString("promptMsg_SaveFileReset", false), Text("DialogMsg"));
 			Run("wait 1");
