@@ -21,7 +21,6 @@ public static partial class Scene
 	static GameObject UiButton(string name, GameObject parent, string text, bool active = true)
 	{
 		GameObject button = UiObj(name, parent, active);
-		button.AddComponent<UIButton>();
 		button.AddComponent<UIKeyNavigation>();
 		UiLabel(name + "Label", button, text);
 		return button;

@@ -51,16 +51,10 @@ public static class cInput
 
 	public static bool GetKey(string action) { return Check(action, Input.GetKey); }
 	public static bool GetKeyDown(string action) { return Check(action, Input.GetKeyDown); }
-	public static bool GetKeyUp(string action) { return Check(action, Input.GetKeyUp); }
 
 	public static float GetAxisRaw(string axis)
 	{
 		string[] a = mAxes[axis];
 		return (GetKey(a[1]) ? 1f : 0f) - (GetKey(a[0]) ? 1f : 0f);
-	}
-
-	public static float GetAxis(string axis)
-	{
-		return GetAxisRaw(axis);
 	}
 }

@@ -19,13 +19,10 @@ public class UICamera : MonoBehaviour
 		get { return selectedObject != null && selectedObject.GetComponent<UIInput>() != null; }
 	}
 
-	// Sends an event (e.g. "OnClick") to an active object, as NGUI does for the object under the pointer; disabled buttons get nothing.
+	// Sends an event (e.g. "OnClick") to an active object, as NGUI does for the object under the pointer.
 	public static void Notify(GameObject go, string funcName)
 	{
 		if (!go || !go.activeInHierarchy)
-			return;
-		UIButton button = go.GetComponent<UIButton>();
-		if (button != null && !button.isEnabled)
 			return;
 		go.SendMessage(funcName, SendMessageOptions.DontRequireReceiver);
 	}

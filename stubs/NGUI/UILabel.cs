@@ -1,7 +1,7 @@
 // Stand-in for NGUI's UILabel: drawing is a line `label <object name>: <text>` when it shows and when its text changes while shown.
 using UnityEngine;
 
-public class UILabel : UIWidget
+public class UILabel : MonoBehaviour
 {
 	[SerializeField] string mText = "";
 	bool mShown;

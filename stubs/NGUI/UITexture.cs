@@ -1,7 +1,7 @@
 // Stand-in for NGUI's UITexture: holds the texture it would draw.
 using UnityEngine;
 
-public class UITexture : UIWidget
+public class UITexture : MonoBehaviour
 {
 	[SerializeField] Texture mTexture;
 

@@ -4,19 +4,16 @@ namespace UnityEngine
 {
 	public static class Input
 	{
-		static HashSet<KeyCode> sHeld = new HashSet<KeyCode>(), sDown = new HashSet<KeyCode>(), sUp = new HashSet<KeyCode>();
+		static HashSet<KeyCode> sHeld = new HashSet<KeyCode>(), sDown = new HashSet<KeyCode>();
 		public static void SetKey(KeyCode key, bool down)
 		{
 			if (down && sHeld.Add(key)) sDown.Add(key);
-			if (!down && sHeld.Remove(key)) sUp.Add(key);
+			if (!down) sHeld.Remove(key);
 		}
 		public static bool GetKey(KeyCode key) => sHeld.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => sDown.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => sUp.Contains(key);
-		public static bool anyKey => sHeld.Count > 0;
 		public static bool anyKeyDown => sDown.Count > 0;
-		public static float GetAxis(string axisName) => 0f;
-		internal static void EndFrame() { sDown.Clear(); sUp.Clear(); }
+		internal static void EndFrame() { sDown.Clear(); }
 		internal static void Reset() { sHeld.Clear(); EndFrame(); }
 	}
 }
