@@ -44,8 +44,6 @@ public static partial class Scene
 		player.mTrailTwist = twist;
 
 		player.mTriLevelupSound = new AudioClip();
-		player.mCrashSound = new AudioClip();
-		player.mJumpSound = new AudioClip();
 		game.mPlayerPrefab = player;
 
 		GameObject music = GameObject.CreatePrefab("MusicGenerator");

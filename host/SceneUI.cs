@@ -89,7 +89,6 @@ public static partial class Scene
 		launch.latestNewsList.rowPrefab = UiPrefab("NewsRow", "headline", "text");
 		launch.latestNewsList.rowClickTarget = launch.gameObject;
 		launch.latestNewsList.rowClickFunction = "OnNewsItemClicked";
-		launch.introtextureGUI = UiObj("IntroTexture", news).AddComponent<UITexture>();
 		UiEvent(m, "SplashScreen_Fade", new[] { menu }, null, launch.gameObject, "OnSplashScreenDone");
 
 		// Menu screens opened from the launch menu cover it.
@@ -112,7 +111,7 @@ public static partial class Scene
 		objectives.levelLabel = UiLabel("LevelLabel", objPanel);
 		objectives.abilitiesLabel = UiLabel("AbilitiesLabel", objPanel);
 		objectives.objectivesCenterObj = UiObj("ObjectivesCenter", objPanel);
-		NGUIScreen_Levelup levelup = m.screen_Levelup = objectives.levelupScreen = UiScreen<NGUIScreen_Levelup>("LevelupScreen", m);
+		NGUIScreen_Levelup levelup = objectives.levelupScreen = UiScreen<NGUIScreen_Levelup>("LevelupScreen", m);
 		objectives.levelupLabel = UiLabel("LevelupLabel", levelup.gameObject);
 		levelup.nextBtn = UiButton("LevelupNextBtn", levelup.gameObject, "Next");
 
@@ -122,9 +121,9 @@ public static partial class Scene
 		over.objectivesPanel = objectives;
 		over.scoreLabel = UiLabel("ScoreLabel", overObj);
 		UiLabel("HighscoreLabel", overObj);
-		over.runInfoParent = UiObj("RunInfo", overObj, false);
-		over.endGameEpitaph = UiLabel("EpitaphLabel", over.runInfoParent);
-		over.endGameRunStatsLabel = UiLabel("RunStatsLabel", over.runInfoParent);
+		GameObject runInfo = UiObj("RunInfo", overObj, false);
+		over.endGameEpitaph = UiLabel("EpitaphLabel", runInfo);
+		over.endGameRunStatsLabel = UiLabel("RunStatsLabel", runInfo);
 		over.endGameRunStatsLabel.gameObject.AddComponent<UIPlayTween>();
 		over.rankLabel = UiLabel("RankLabel", overObj);
 		over.rankLabel.gameObject.AddComponent<UIPlayTween>();
@@ -134,14 +133,14 @@ public static partial class Scene
 		over.leaderboardBtn = UiButton("LeaderboardBtn", overObj, "Leaderboards");
 		over.playAgainBtn = UiButton("PlayAgainBtn", overObj, "Play Again", false);
 		GameObject homeBtn = UiButton("HomeBtn", overObj, "Home", false);
-		UiEvent(m, "DeathScreen_Left_Activate", new[] { over.runInfoParent }, new[] { over.playAgainBtn, homeBtn });
+		UiEvent(m, "DeathScreen_Left_Activate", new[] { runInfo }, new[] { over.playAgainBtn, homeBtn });
 		UiEvent(m, "DeathScreen_Right_Activate", new[] { objPanel });
 		UiEvent(m, "DeathScreen_RestartBtn_Activate", new[] { over.playAgainBtn, homeBtn });
 		UiEvent(m, "DoHighscoreAnim");
 
 		// Leaderboards, opened from the game-over screen.
 		NGUIScreen_Leaderboards lb = m.screen_Leaderboards = UiScreen<NGUIScreen_Leaderboards>("LeaderboardsScreen", m, "LeaderboardsScreen_In");
-		GameObject root = lb.screenRoot = lb.scoresPage = UiObj("LeaderboardRoot", lb.gameObject, false);
+		GameObject root = lb.screenRoot = UiObj("LeaderboardRoot", lb.gameObject, false);
 		lb.leaderboardTitleLabel = UiLabel("LeaderboardTitle", root);
 		lb.modeLabel = UiLabel("LeaderboardWorld", root);
 		lb.timeLeftLabel = UiLabel("LeaderboardTimeLeft", root);
@@ -178,7 +177,6 @@ public static partial class Scene
 		UiLabel("Login_Msg", login.gameObject);
 		login.login_btn = UiButton("Login_Btn", login.gameObject, "Login");
 		login.offline_btn = UiButton("Login_Offline", login.gameObject, "Play Offline");
-		login.register_btn = UiButton("Login_Register", login.gameObject, "Register");
 		UiEvent(m, "DeactivateLoginDialog", null, new[] { login.gameObject });
 
 		// Generic dialog, above the other screens.

@@ -1,14 +1,12 @@
 using UnityEngine;
-using System.Xml.Serialization;
 
 /// <summary>
-/// Spawns one object of the referenced class at the source object's position plus offset.
+/// Spawns one object of the referenced class at the source object's position.
 /// </summary>
 [System.Serializable]
 public class GE_Spawn : GameEventBase
 {
 	public SpawnObjRef spawnObjRef = new SpawnObjRef();
-	public Vector3Serialized offset = new Vector3Serialized();
 
 	public override void Execute(SpawnObjectScriptBase source)
 	{
@@ -19,7 +17,7 @@ public class GE_Spawn : GameEventBase
 			Debug.LogWarning("GE_Spawn: unknown object id " + spawnObjRef.objectID);
 			return;
 		}
-		SpawnObjectScriptBase obj = sm.GetBuildingFromBucket(classIdx, source.transform.position + offset.ToVector(), Quaternion.identity);
+		SpawnObjectScriptBase obj = sm.GetBuildingFromBucket(classIdx, source.transform.position, Quaternion.identity);
 		if (obj)
 			sm.AddRoundCleanupObj(obj.gameObject);
 	}

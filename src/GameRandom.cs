@@ -19,11 +19,9 @@ public static class GameRandom
 		return min + (float)mRandom.NextDouble() * (max - min);
 	}
 
-	// max exclusive; min when the range is empty
+	// max exclusive
 	public static int Range(int min, int max)
 	{
-		if (max <= min)
-			return min;
 		return mRandom.Next(min, max);
 	}
 }

@@ -33,7 +33,6 @@ public class NGUIManager : MonoBehaviour
 	public NGUIScreen_Base screen_Editor;
 	public NGUIScreen_Base screen_Worlds;
 	public NGUIScreen_GameOver screen_GameOver;
-	public NGUIScreen_Levelup screen_Levelup;
 	public NGUIScreen_Login screen_Login;
 	public NGUIScreen_GenericDialog genericDialog;
 	public GameHUD gameHUD;
@@ -48,7 +47,6 @@ public class NGUIManager : MonoBehaviour
 	public List<CodeEvent> codeEvents = new List<CodeEvent>();
 
 	public CurrentGameState mCurrentState = CurrentGameState.GS_Unititialized;
-	public Dictionary<string, string> specialInputStrings = new Dictionary<string, string>();
 
 	List<NGUIScreen_Base> mScreenStack = new List<NGUIScreen_Base>();
 	float mInputDisabledUntil = 0.0f;
@@ -69,7 +67,6 @@ public class NGUIManager : MonoBehaviour
 	// Also clears the static UI state an earlier scene may have left.
 	public void Init()
 	{
-		sInstance = this;
 		sStandardUIDialogActive = false;
 		isShowingHighlight = false;
 	}
@@ -196,7 +193,7 @@ public class NGUIManager : MonoBehaviour
 	// Hides every other screen of a game state; the shown one keeps running if it is already up.
 	void ShowOnly(NGUIScreen_Base screen)
 	{
-		NGUIScreen_Base[] screens = { screen_Launch, screen_Worlds, screen_Player, screen_Options, screen_Editor, screen_Leaderboards, screen_GameOver, screen_Objectives, screen_Levelup, gameHUD };
+		NGUIScreen_Base[] screens = { screen_Launch, screen_Worlds, screen_Player, screen_Options, screen_Editor, screen_Leaderboards, screen_GameOver, screen_Objectives, screen_Objectives.levelupScreen, gameHUD };
 		foreach (NGUIScreen_Base other in screens)
 		{
 			if (other != screen && other.gameObject.activeSelf)
@@ -357,12 +354,8 @@ public class NGUIManager : MonoBehaviour
 		userWorldMsg.SetActive(false);
 	}
 
-	// The inputs bound to the menu actions, for prompts that name them.
+	// No prompt on this platform names the bound inputs.
 	public void SetupSpecialInputStrings()
 	{
-		foreach (string action in new string[] { "MenuAction", "MenuBack", "Pause" })
-		{
-			specialInputStrings[action] = cInput.GetText(action, 2);
-		}
 	}
 }

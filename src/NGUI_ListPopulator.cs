@@ -24,11 +24,7 @@ public class NGUI_ListPopulator : MonoBehaviour
 
 			foreach (DictionaryEntry entry in data[i])
 			{
-				string key = (string)entry.Key;
-				if (key == "OnClick")
-					continue;
-
-				Transform child = row.transform.Find(key);
+				Transform child = row.transform.Find((string)entry.Key);
 				UILabel label = child ? child.GetComponent<UILabel>() : null;
 				if (label)
 					label.text = entry.Value.ToString();
@@ -46,9 +42,7 @@ public class NGUI_ListPopulator : MonoBehaviour
 			row.SetActive(true);
 		}
 
-		UIGrid grid = GetComponent<UIGrid>();
-		if (grid)
-			grid.Reposition();
+		GetComponent<UIGrid>().Reposition();
 
 		SetupKeys();
 	}

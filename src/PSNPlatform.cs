@@ -23,7 +23,6 @@ public class PSNPlatform : MonoBehaviour, IPlatform
 	int mDailyIndex = 0;
 	// Bumped to stop the downloads under way.
 	int mDownloadId = 0;
-	Dictionary<WorldInfo, WorldInfoDetails_PSN> mWorldDetails = new Dictionary<WorldInfo, WorldInfoDetails_PSN>();
 
 	// Stat names that SetStat turns into trophy checks, in PSNTrophyType order.
 	static readonly string[] mTrophyStats = new string[]
@@ -119,18 +118,10 @@ public class PSNPlatform : MonoBehaviour, IPlatform
 
 	WorldInfoDetails_PSN Details(WorldInfo info, int dailyIndex)
 	{
-		WorldInfoDetails_PSN details;
-		if (!mWorldDetails.TryGetValue(info, out details))
-		{
-			details = new WorldInfoDetails_PSN();
-			details.allTimeLeaderboard = info.localFile.name + GetAllTimeSuffix();
-			mWorldDetails[info] = details;
-		}
-		if (details.dailyLeaderboardIndex != dailyIndex)
-		{
-			details.dailyLeaderboardIndex = dailyIndex;
-			details.dailyLeaderboard = info.localFile.name + GetDailySuffix() + dailyIndex;
-		}
+		WorldInfoDetails_PSN details = new WorldInfoDetails_PSN();
+		details.allTimeLeaderboard = info.localFile.name + GetAllTimeSuffix();
+		details.dailyLeaderboardIndex = dailyIndex;
+		details.dailyLeaderboard = info.localFile.name + GetDailySuffix() + dailyIndex;
 		return details;
 	}
 
@@ -171,11 +162,6 @@ public class PSNPlatform : MonoBehaviour, IPlatform
 		List<Ranking.Rank> list = new List<Ranking.Rank>(request.result);
 		if (type == LeaderboardType.Daily && ClearIfStale(board, request.result, DailyDateCode(mDailyIndex)))
 			list.Clear();
-		if (filter == LeaderboardFilter.Me)
-		{
-			string me = User.GetCurrentUserName();
-			list.RemoveAll(r => r.onlineId != me);
-		}
 		List<Hashtable> rows = new List<Hashtable>();
 		for (int i = first; i < list.Count && i < first + endIndex - startIndex; i++)
 		{
@@ -476,7 +462,6 @@ public class PSNPlatform : MonoBehaviour, IPlatform
 
 	public IEnumerator PrecacheWorldInfoDetails(WorldInfo info, Action<WorldInfo> onComplete = null)
 	{
-		Details(info, mDailyIndex);
 		if (onComplete != null)
 			onComplete(info);
 		yield break;
@@ -484,7 +469,6 @@ public class PSNPlatform : MonoBehaviour, IPlatform
 
 	public void UnloadWorldInfoDetails(WorldInfo info)
 	{
-		mWorldDetails.Remove(info);
 	}
 
 	public Texture2D GetPreviewImageForWorld(WorldInfo info)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Static front for the platform layer: each call goes to the IPlatform registered with Register.
-/// Before a platform registers, IsInitialized is false and IsSignedIn is null.
+/// Before a platform registers, IsInitialized is false.
 /// </summary>
 public static class Platform
 {
@@ -22,8 +22,6 @@ public static class Platform
 
 	public static bool? IsSignedIn()
 	{
-		if (mPlatform == null)
-			return null;
 		return mPlatform.IsSignedIn();
 	}
 

@@ -15,8 +15,6 @@ public class Player : MonoBehaviour
 	public GameObject mShieldObj;
 	public ParticleSystem mMagnetEffect;
 	public AudioClip mTriLevelupSound;
-	public AudioClip mCrashSound;
-	public AudioClip mJumpSound;
 
 	public float mStartSpeedPct = 0.6f;		// region 0 speed as a part of the definition's max speed
 	public float mStageSpeedStep = 0.1f;	// added per region
@@ -38,8 +36,7 @@ public class Player : MonoBehaviour
 	private CurrentRoundStats mRoundStats;
 	private float mSpeed, mStrafe, mVertSpeed, mGroundY, mLastFrameDist, mScoreFrac;
 	private float mLightLevel = 1.0f, mEnergy = 1.0f, mBoostLeft, mShieldEventLeft;
-	private int mStage = -1, mJumps, mRegionCollisions, mRegionTris, mRegionBoosts;
-	private long mRegionStartScore;
+	private int mStage = -1, mJumps, mRegionCollisions;
 	private bool mShielded, mInPortalEvent, mDead, mSteerHintPending, mPhotoMode;
 	private InGameScreenshot mScreenshot;
 	private static bool sShowedJumpHint, sShowedShadowHint;
@@ -62,8 +59,7 @@ public class Player : MonoBehaviour
 		mDesiredVelocity = Vector3.zero;
 		mLightLevel = mEnergy = 1.0f;
 		mStage = -1;
-		mJumps = mRegionCollisions = mRegionTris = mRegionBoosts = 0;
-		mRegionStartScore = roundStats.score;
+		mJumps = mRegionCollisions = 0;
 		mShielded = mInPortalEvent = mDead = false;
 		UpdateShield();
 
@@ -145,7 +141,6 @@ public class Player : MonoBehaviour
 			mJumps--;
 			mVertSpeed = mJumpSpeed;
 			StatsLogic().UpdateStat(Stats(), PlayerStatType.JumpPowerupsUsed, 1);
-			PlayFX(mJumpSound);
 		}
 
 		// the craft faces +x, so steering right moves it toward -z
@@ -244,7 +239,6 @@ public class Player : MonoBehaviour
 		{
 			return;
 		}
-		StatsLogic().UpdateStat(Stats(), PlayerStatType.Collisions, 1);
 		mRegionCollisions++;
 		if (mShielded)
 		{
@@ -255,7 +249,6 @@ public class Player : MonoBehaviour
 			GameState.Instance().sunPivot.GlancedBuilding();
 			return;
 		}
-		PlayFX(mCrashSound);
 		Die("You crashed.");
 	}
 
@@ -274,11 +267,7 @@ public class Player : MonoBehaviour
 		mDesiredVelocity = Vector3.zero;
 		StatsLogic().UpdateStat(Stats(), PlayerStatType.Score, (int)Score());
 		StatsLogic().UpdateStat(Stats(), PlayerStatType.DistanceTraveled, (int)Distance());
-		if (GameState.Instance().sunPivot.SunIsSet())
-		{
-			StatsLogic().UpdateStat(Stats(), PlayerStatType.SunsetsReached, 1);
-		}
-		SaveGame.SetLong("LocalHighscore", BestScore());
+		SaveGame.SetLong(SaveKeys.LocalHighscore, BestScore());
 		PlayFX(GameState.Instance().mAudio_GameOver);
 	}
 
@@ -305,7 +294,6 @@ public class Player : MonoBehaviour
 		PlayFX(sound);
 		PlayerStats logic = StatsLogic();
 		PlayerCurrentStats stats = Stats();
-		bool inAir = InAir();
 		switch (type)
 		{
 		case Powerup.PowerupType.PT_Coin:
@@ -315,11 +303,9 @@ public class Player : MonoBehaviour
 			mRoundStats.extraPoints += points;
 			mRoundStats.score += points;
 			mRoundStats.coinsCollected++;
-			mRegionTris++;
 			logic.UpdateStat(stats, PlayerStatType.CoinsCollected, 1);
-			logic.UpdateStat(stats, PlayerStatType.CoinsCollected_Region, mRegionTris);
 			logic.UpdateStat(stats, PlayerStatType.MultiplierReached, mRoundStats.multiplier);
-			if (inAir)
+			if (InAir())
 			{
 				logic.UpdateStat(stats, PlayerStatType.CoinsCollected_InAir, 1);
 			}
@@ -327,21 +313,14 @@ public class Player : MonoBehaviour
 			break;
 		case Powerup.PowerupType.PT_Boost:
 			mBoostLeft = mBoostTime;
-			mRegionBoosts++;
 			GameState.Instance().sunPivot.GotSpeedBoost();
 			logic.UpdateStat(stats, PlayerStatType.SpeedBoosts_Collected, 1);
-			logic.UpdateStat(stats, PlayerStatType.SpeedBoostsCollected_Region, mRegionBoosts);
-			if (inAir)
-			{
-				logic.UpdateStat(stats, PlayerStatType.SpeedBoostsCollected_InAir, 1);
-			}
 			break;
 		case Powerup.PowerupType.PT_Pain:
 			GameState.Instance().sunPivot.HitPainPowerup();
 			break;
 		case Powerup.PowerupType.PT_RegionWarp:
 			Powerup_RandomSpawner.lastTimeUsedRegionWarp = Time.time;
-			logic.UpdateStat(stats, PlayerStatType.WarpsUsed, 1);
 			GameState.Instance().spawnManager.WarpPlayerThroughRegion();
 			break;
 		case Powerup.PowerupType.PT_Shield:
@@ -400,14 +379,9 @@ public class Player : MonoBehaviour
 			PlayerStats logic = StatsLogic();
 			PlayerCurrentStats stats = Stats();
 			logic.UpdateStat(stats, PlayerStatType.RegionsCleared, 1);
-			logic.UpdateStat(stats, PlayerStatType.Score_Region, (int)(mRoundStats.score - mRegionStartScore));
 			if (mRegionCollisions == 0)
 			{
 				logic.UpdateStat(stats, PlayerStatType.Regions_NoCollisions, 1);
-			}
-			if (mRegionTris == 0)
-			{
-				logic.UpdateStat(stats, PlayerStatType.Regions_NoTris, 1);
 			}
 			if (GameState.Instance().IsApocalypseMode())
 			{
@@ -415,8 +389,7 @@ public class Player : MonoBehaviour
 			}
 		}
 		mStage = stage;
-		mRegionCollisions = mRegionTris = mRegionBoosts = 0;
-		mRegionStartScore = mRoundStats.score;
+		mRegionCollisions = 0;
 		hudObj.regionLabel.text = "Region " + (stage + 1);
 	}
 
@@ -482,7 +455,7 @@ public class Player : MonoBehaviour
 	}
 
 	// Equals Score() when this round set (or tied) the record.
-	public long BestScore() { return System.Math.Max(SaveGame.GetLong("LocalHighscore", 0), Score()); }
+	public long BestScore() { return System.Math.Max(SaveGame.GetLong(SaveKeys.LocalHighscore, 0), Score()); }
 	public long Score() { return mRoundStats.score; }
 	public long ExtraPoints() { return mRoundStats.extraPoints; }
 	public int LastRoundCoinsCollected() { return mRoundStats.coinsCollected; }

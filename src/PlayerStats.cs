@@ -33,8 +33,7 @@ public class PlayerStats
 
 	static bool IsRecordStat(PlayerStatType type)
 	{
-		return type == PlayerStatType.Score || type == PlayerStatType.MultiplierReached || type == PlayerStatType.Score_Region
-			|| type == PlayerStatType.CoinsCollected_Region || type == PlayerStatType.SpeedBoostsCollected_Region || type == PlayerStatType.BarrelRolls_Region;
+		return type == PlayerStatType.Score || type == PlayerStatType.MultiplierReached;
 	}
 
 	void LoadObjectives()

@@ -11,8 +11,6 @@ public class RaceTheSunHUD : MonoBehaviour
 	public ScreenFadeManager fadeManager;
 	public Texture mFadeWhite;
 
-	CurrentGameState mState = CurrentGameState.GS_Unititialized;
-
 	public static RaceTheSunHUD Instance()
 	{
 		return sInstance;
@@ -39,9 +37,9 @@ public class RaceTheSunHUD : MonoBehaviour
 	{
 	}
 
+	// Only the fades live here; nothing changes with the state.
 	public void SetState(CurrentGameState state)
 	{
-		mState = state;
 	}
 
 	public void DoScreenFade(Color color, float blendIn, float duration, float blendOut, string tag = null)

@@ -11,8 +11,6 @@ public class WorldEditor : MonoBehaviour
 
 	public void Init()
 	{
-		worldDef = null;
-		sunSliderPct = 0.0f;
 	}
 
 	public bool LoadWorldDef(string fileName, string filePath, GameEnvironmentOverride overrideParms)
@@ -22,7 +20,6 @@ public class WorldEditor : MonoBehaviour
 			return false;
 		WorldSaveLoad.PostLoadWorldDef(save.worldDef, true);
 		worldDef = save.worldDef;
-		Debug.Log("Editing world: " + fileName);
 		return true;
 	}
 

@@ -8,8 +8,6 @@ using System.Xml.Serialization;
 /// </summary>
 public static class WorldSaveLoad
 {
-	private static XmlSerializer mSerializer;
-
 	public static WorldSaveData LoadFromFile(string fileName, bool fromCache, string folder, bool headerOnly)
 	{
 		string path = Path.Combine(folder, fileName + ".xml");
@@ -18,11 +16,9 @@ public static class WorldSaveLoad
 			Debug.LogError("Couldn't find world file: " + path);
 			return null;
 		}
-		if (mSerializer == null)
-			mSerializer = new XmlSerializer(typeof(WorldSaveData));
 		using (FileStream stream = File.OpenRead(path))
 		{
-			return (WorldSaveData)mSerializer.Deserialize(stream);
+			return (WorldSaveData)new XmlSerializer(typeof(WorldSaveData)).Deserialize(stream);
 		}
 	}
 

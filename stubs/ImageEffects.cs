@@ -7,5 +7,5 @@ public class FastBloom : MonoBehaviour
 
 public class GlobalFog : MonoBehaviour
 {
-	public Color globalFogColor = new Color(0.5f, 0.5f, 0.5f);
+	public Color globalFogColor;
 }

@@ -9,7 +9,6 @@ namespace MiniJSON
 	{
 		public static object Deserialize(string json)
 		{
-			if (json == null) return null;
 			try
 			{
 				using (JsonDocument d = JsonDocument.Parse(json)) return Convert(d.RootElement);

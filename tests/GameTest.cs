@@ -1,6 +1,8 @@
 // Test base: a clean engine, temporary PlayerPrefs and PSN folders, the scene built through host/Scene and the host's commands.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -42,6 +44,46 @@ public abstract class GameTest : IDisposable
 	{
 		foreach (string c in commands)
 			Program.Run(c);
+	}
+
+	// Play on the launch menu, then the first world; a fixed seed keeps its buildings the same on every day.
+	protected void StartRound()
+	{
+		game.FixedSeed = 7;
+		Run("wait 6", "click 0_menu_play", "wait 1", "click world_Basic", "wait 2");
+		Assert.Equal(CurrentGameState.GS_Playing, game.mCurrentState);
+	}
+
+	protected static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	// Runs body with the news, account and backend hosts mapped to a local port where the stand-in server answers (or nothing listens).
+	protected void WithServer(bool serve, Action body)
+	{
+		string dir = Path.Combine(dataDir, "server");
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, "news.json"), "[{\"id\":\"1\",\"headline\":\"First\",\"text\":\"One\",\"linkurl\":\"http://news.example/a\",\"imageurl\":\"\"},"
+			+ "{\"id\":\"2\",\"headline\":\"Second\",\"text\":\"Two\",\"linkurl\":\"http://news.example/b\",\"imageurl\":\"\"}]");
+		File.WriteAllText(Path.Combine(dir, "users.txt"), "pilot:skyward\n");
+		int port = FreePort();
+		HttpListener server = serve ? StandInServer.Start(port, dir) : null;
+		Environment.SetEnvironmentVariable("WWW_HOST_MAP", "news.example=127.0.0.1:" + port + ",account.example=127.0.0.1:" + port + ",game-backend.example=127.0.0.1:" + port);
+		try
+		{
+			body();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("WWW_HOST_MAP", null);
+			if (server != null)
+				server.Stop();
+		}
 	}
 
 	protected string Output { get { return output.ToString(); } }

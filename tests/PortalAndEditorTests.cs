@@ -3,25 +3,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
 public class PortalAndEditorTests : GameTest
 {
-	void StartRound(bool debug)
-	{
-		Restart(debug);
-		game.FixedSeed = 7;
-		Run("wait 6", "click 0_menu_play", "wait 1", "click world_Basic", "wait 2");
-		Assert.Equal(CurrentGameState.GS_Playing, game.mCurrentState);
-	}
-
 	[Fact]
 	public void DebugKeyPEntersTheVoidAndClearingItsRegionReturnsToTheNextRegion()
 	{
-		StartRound(true);
+		Restart(true);
+		StartRound();
 		int region = game.spawnManager.CurrentStage();
 		Run("press P", "wait 0.5");
 		Color screen = game.sunPivot.GetCurrentScreenColor(game.sunPivot.defaultScreenFadeColor);
@@ -44,7 +35,7 @@ public class PortalAndEditorTests : GameTest
 	[Fact]
 	public void PortalShowsByStageSpacingAndChanceOncePerRoundAndOnlyAnUnlockedOneCanBeEntered()
 	{
-		StartRound(false);
+		StartRound();
 		UserWorldPortal portal = ((GameObject)UnityEngine.Object.Instantiate(game.spawnTemplateObjRoot.FindChild("portal").gameObject)).GetComponent<UserWorldPortal>();
 		portal.mMinStage = 2;
 		portal.minDistanceBetweenPortals = 1000;
@@ -119,7 +110,8 @@ public class PortalAndEditorTests : GameTest
 	[Fact]
 	public void DebugKeysResetSavesToggleTheHudKickTheSunAndScaleTime()
 	{
-		StartRound(true);
+		Restart(true);
+		StartRound();
 		PlayerPrefs.SetInt("t4_key", 1);
 		game.mStats.Level = 5;
 		SaveGame.SetLong("LocalHighscore", 99);
@@ -163,26 +155,15 @@ public class PortalAndEditorTests : GameTest
 	[Fact]
 	public void VersionCheckFlagsOnlyANewerBackendVersionAndFinishesWhenUnreachable()
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		HttpListener server = StandInServer.Start(port, dataDir);
-		Environment.SetEnvironmentVariable("WWW_HOST_MAP", "game-backend.example=127.0.0.1:" + port);
-		try
+		string file = Path.Combine(dataDir, "server", "version.txt");
+		WithServer(true, () =>
 		{
-			File.WriteAllText(Path.Combine(dataDir, "version.txt"), "1.02\n");
+			File.WriteAllText(file, "1.02\n");
 			Assert.True(CheckVersion());
-			File.WriteAllText(Path.Combine(dataDir, "version.txt"), GameState.VersionString);
+			File.WriteAllText(file, GameState.VersionString);
 			Assert.False(CheckVersion());
-			server.Close();
-			Assert.False(CheckVersion());
-		}
-		finally
-		{
-			server.Close();
-			Environment.SetEnvironmentVariable("WWW_HOST_MAP", null);
-		}
+		});
+		WithServer(false, () => Assert.False(CheckVersion()));
 	}
 
 	bool CheckVersion()
@@ -194,33 +175,6 @@ public class PortalAndEditorTests : GameTest
 			EngineLoop.Step();
 		Assert.True(game.bFinishedVersionCheck);
 		return game.bNewVersionAvailable;
-	}
-
-	[Fact]
-	public void ValidateFileNameRefusesEmptyBadCharactersAndExistingFiles()
-	{
-		string saved = GameState.USER_DEFAULT_WORLD_DIR;
-		GameState.USER_DEFAULT_WORLD_DIR = dataDir;
-		File.WriteAllText(Path.Combine(dataDir, "taken.xml"), "");
-		try
-		{
-			string error;
-			Assert.False(GameUtilities.ValidateFileName("", out error));
-			Assert.Equal("Must choose a file name.", error);
-			foreach (string bad in new[] { "a.b", "a/b", "a\\b" })
-			{
-				Assert.False(GameUtilities.ValidateFileName(bad, out error));
-				Assert.Equal("Invalid Characters!", error);
-			}
-			Assert.False(GameUtilities.ValidateFileName("taken", out error));
-			Assert.StartsWith("a file with that name already exists", error);
-			Assert.True(GameUtilities.ValidateFileName("fresh", out error));
-			Assert.Equal(string.Empty, error);
-		}
-		finally
-		{
-			GameState.USER_DEFAULT_WORLD_DIR = saved;
-		}
 	}
 
 	[Fact]
@@ -250,6 +204,9 @@ public class PortalAndEditorTests : GameTest
 		Assert.False(SpawnPatternUtils.CheckBuildingFootprintForSpace(fp, 20, 63, square));
 		SpawnPatternUtils.PlaceBuildingFootprint(fp, 10, 10, square, 0);
 		Assert.True(SpawnPatternUtils.CheckBuildingFootprintForSpace(fp, 11, 11, square));
+		// placing skips cells past the array's end
+		SpawnPatternUtils.PlaceBuildingFootprint(fp, 63, 62, square, 2);
+		Assert.Equal(new[] { 4094, 4095 }, Enumerable.Range(0, fp.Length).Where(i => fp[i] == 2));
 
 		WorldDefinition world = new WorldDefinition();
 		for (int i = 0; i < 3; i++)

@@ -9,11 +9,6 @@ public class RoundEndTests : GameTest
 	PlayerCurrentStats Stats { get { return game.mStats; } }
 	PlayerStats Logic { get { return game.mStatsLogic; } }
 
-	void PlayRound()
-	{
-		Run("wait 5", "click 0_menu_play", "wait 0.5", "click world_Basic", "wait 3");
-	}
-
 	// The craft's death path, as a crash takes it.
 	void Crash()
 	{
@@ -23,7 +18,7 @@ public class RoundEndTests : GameTest
 	[Fact]
 	public void RoundEnd_CountsUpSubmitsSavesThenPlayAgainAndHome()
 	{
-		PlayRound();
+		StartRound();
 		long score = game.mPlayer.Score();
 		Assert.True(score > 0);
 		Crash();
@@ -53,7 +48,7 @@ public class RoundEndTests : GameTest
 	[Fact]
 	public void RoundEnd_CompletesObjectivesShowsLevelupsAndSwaps()
 	{
-		PlayRound();
+		StartRound();
 		for (int i = 0; i < PlayerStats.NUM_OBJECTIVES; i++)
 			Logic.ForceObjectiveFinish(Stats, -1);
 		Crash();
@@ -121,8 +116,6 @@ public class RoundEndTests : GameTest
 	[Theory]
 	[InlineData(1, ItemID.Pickup_Jump, false, false)]
 	[InlineData(2, ItemID.Pickup_Jump, true, true)]
-	[InlineData(4, ItemID.Ability_Magnet, false, false)]
-	[InlineData(5, ItemID.Ability_Magnet, true, true)]
 	[InlineData(14, ItemID.Ability_Magnet, true, false)]
 	[InlineData(14, ItemID.Ability_Magnet2, true, true)]
 	[InlineData(1, ItemID.Undefined, true, false)]

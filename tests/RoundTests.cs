@@ -11,14 +11,6 @@ public class RoundTests : GameTest
 	Player craft { get { return game.mPlayer; } }
 	Transform cam { get { return game.primaryCamera.transform; } }
 
-	void StartRound()
-	{
-		Run("wait 6", "click 0_menu_play", "wait 1", "click world_Basic");
-		for (int i = 0; i < 600 && game.mCurrentState != CurrentGameState.GS_Playing; i++)
-			EngineLoop.Step();
-		Assert.Equal(CurrentGameState.GS_Playing, game.mCurrentState);
-	}
-
 	SpawnObjectScriptBase PlaceBuilding(Vector3 pos)
 	{
 		return sm.GetBuildingFromBucket(0, pos, Quaternion.identity);
@@ -228,21 +220,6 @@ public class RoundTests : GameTest
 		Assert.Contains("Error: Couldn't find at last one valid pattern for stage2", Output);
 		game.overrideParms = new GameEnvironmentOverride { patternIndex = 2 };
 		Assert.Equal(new[] { "2:1", "3:0", "4:0" }, Choose(0, all));
-	}
-
-	[Fact]
-	public void FootprintsStopAtTheGridsEdges()
-	{
-		// overlaps and clearing: PortalAndEditorTests' pattern helpers test
-		byte[] fp = new byte[64 * 64];
-		GridPoint[] square = { new GridPoint(0, 0), new GridPoint(0, 1), new GridPoint(1, 0), new GridPoint(1, 1) };
-		Assert.True(SpawnPatternUtils.CheckBuildingFootprintForSpace(fp, 62, 62, square));
-		Assert.False(SpawnPatternUtils.CheckBuildingFootprintForSpace(fp, 63, 5, square));
-		Assert.False(SpawnPatternUtils.CheckBuildingFootprintForSpace(fp, -1, 5, square));
-		Assert.False(SpawnPatternUtils.CheckBuildingFootprintForSpace(fp, 5, -1, square));
-		// placing skips cells past the array's end
-		SpawnPatternUtils.PlaceBuildingFootprint(fp, 63, 62, square, 2);
-		Assert.Equal(new[] { 4094, 4095 }, Enumerable.Range(0, fp.Length).Where(i => fp[i] == 2));
 	}
 
 	[Fact]

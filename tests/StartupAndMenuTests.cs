@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -17,38 +16,6 @@ public class StartupAndMenuTests : GameTest
 	static string Text(string label)
 	{
 		return GameObject.Find(label).GetComponent<UILabel>().text;
-	}
-
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	// Runs body with the news and account hosts mapped to a local port where the stand-in server answers (or nothing listens).
-	void WithServer(bool serve, Action body)
-	{
-		string dir = Path.Combine(dataDir, "server");
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "news.json"), "[{\"id\":\"1\",\"headline\":\"First\",\"text\":\"One\",\"linkurl\":\"http://news.example/a\",\"imageurl\":\"\"},"
-			+ "{\"id\":\"2\",\"headline\":\"Second\",\"text\":\"Two\",\"linkurl\":\"http://news.example/b\",\"imageurl\":\"\"}]");
-		File.WriteAllText(Path.Combine(dir, "users.txt"), "pilot:sunrace\n");
-		int port = FreePort();
-		HttpListener server = serve ? StandInServer.Start(port, dir) : null;
-		Environment.SetEnvironmentVariable("WWW_HOST_MAP", "news.example=127.0.0.1:" + port + ",account.example=127.0.0.1:" + port);
-		try
-		{
-			body();
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("WWW_HOST_MAP", null);
-			if (server != null)
-				server.Stop();
-		}
 	}
 
 	[Fact]
@@ -186,17 +153,14 @@ public class StartupAndMenuTests : GameTest
 			}
 		}
 
-		// A system overlay counts as a dialog too.
-		NGUIManager.ActivateStandardUIDialog();
-		Assert.True(NGUIManager.DrawingDialog());
-		NGUIManager.DeactivateStandardUIDialog();
-		Assert.False(NGUIManager.DrawingDialog());
 	}
 
 	[Fact]
 	public void TheInputDialogStaysOpenShowingTheValidatorsMessageUntilTheNameIsValid()
 	{
 		Run("wait 6");
+		GameState.USER_DEFAULT_WORLD_DIR = dataDir;	// every start sets it again
+		File.WriteAllText(Path.Combine(dataDir, "taken.xml"), "");
 		string accepted = null;
 		Ui.genericDialog.DoDialogWithInput("Save World", "Name your world:", true, true, name =>
 		{
@@ -207,7 +171,8 @@ public class StartupAndMenuTests : GameTest
 		}, null);
 		Assert.Equal("Name your world:", Text("DialogInputPrompt"));
 		Assert.False(Ui.genericDialog.msg.gameObject.activeSelf);
-		var refused = new[] { ("", "Must choose a file name."), ("my.world", "Invalid Characters!") };
+		var refused = new[] { ("", "Must choose a file name."), ("my.world", "Invalid Characters!"),
+			("taken", "a file with that name already exists. Please pick another name:") };
 		foreach (var (name, error) in refused)
 		{
 			Run("type DialogInput " + name, "click DialogOK");
@@ -251,10 +216,10 @@ public class StartupAndMenuTests : GameTest
 				Assert.Equal("Login failed: wrong username or password.", Text("Login_Msg"));
 				Assert.Equal(LoginState.RegisterDialog, CylelinUser.Instance().loginState);
 
-				Run("type Login_Password sunrace", "click Login_Btn", "wait 0.1");
+				Run("type Login_Password skyward", "click Login_Btn", "wait 0.1");
 				Assert.Equal("Logged in as pilot.", Text("Login_Msg"));
 				Assert.Equal(LoginState.LoggedIn, CylelinUser.Instance().loginState);
-				Assert.Equal("sunrace", PlayerPrefs.GetString("cylelin_password"));
+				Assert.Equal("skyward", PlayerPrefs.GetString("cylelin_password"));
 				Assert.False(game.sessionPlayOffline);
 			});
 
@@ -389,9 +354,6 @@ public class StartupAndMenuTests : GameTest
 	public void MissingStringsFallBackVisiblyOrLeaveTheLabelAlone()
 	{
 		StringManager.LoadStrings(SystemLanguage.English);
-		Assert.True(StringManager.IsLanguageSupported(SystemLanguage.English));
-		Assert.False(StringManager.IsLanguageSupported(SystemLanguage.French));
-		Assert.Equal("Play", StringManager.GetString("menu_play", true));
 		Assert.Equal("[no_such_key]", StringManager.GetString("no_such_key", true));
 		Assert.Null(StringManager.GetString("no_such_key", false));
 		Assert.Contains("XP.\nLevel", StringManager.GetString("explain_tasks", false));

@@ -108,11 +108,6 @@ namespace Sony.NP
 		{
 			return mSignedIn && !File.Exists(Store.PathOf("offline"));
 		}
-
-		public static string[] GetFriends()
-		{
-			return Store.Lines("friends.txt");
-		}
 	}
 
 	public static class Trophies
@@ -208,7 +203,7 @@ namespace Sony.NP
 		{
 			if (!User.IsSignedIn())
 				return Request<Rank[]>.Answer(ErrorCode.NotSignedIn, null);
-			List<string> users = User.GetFriends().ToList();
+			List<string> users = Store.Lines("friends.txt").ToList();
 			users.Add(User.GetCurrentUserName());
 			return Request<Rank[]>.Answer(ErrorCode.OK, Board(board).Where(r => users.Contains(r.onlineId)).ToArray());
 		}

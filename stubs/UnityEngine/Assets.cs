@@ -5,10 +5,8 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		Dictionary<string, Color> mColors = new Dictionary<string, Color>();
-		public Material() { }
-		public Material(Material source) { mName = source.mName; mColors = new Dictionary<string, Color>(source.mColors); }
-		internal override Object CloneAsset() { Material m = new Material(this); m.mName += "(Clone)"; return m; }
-		public Color color { get => mColors.TryGetValue("_Color", out Color c) ? c : Color.white; set => SetColor("_Color", value); }
+		internal override Object CloneAsset() => new Material { mName = mName + "(Clone)", mColors = new Dictionary<string, Color>(mColors) };
+		public Color color { set => SetColor("_Color", value); }
 		public void SetColor(string name, Color c) => mColors[name] = c;
 	}
 

@@ -21,30 +21,21 @@ namespace UnityEngine
 	}
 	public class SphereCollider : Collider
 	{
-		public Vector3 center;
 		public float radius = 0.5f;
 		internal override Bounds WorldBounds()
 		{
 			Vector3 s = transform.lossyScale;
-			return new Bounds(transform.TransformPoint(center), Vector3.one * (2 * radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)))));
+			return new Bounds(transform.position, Vector3.one * (2 * radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)))));
 		}
 	}
 	public class CapsuleCollider : Collider
 	{
-		public Vector3 center;
-		public float radius = 0.5f, height = 2;
-		public int direction = 1;
-		internal override Bounds WorldBounds()
-		{
-			Vector3 size = Vector3.one * (2 * radius);
-			size[direction] = Mathf.Max(height, 2 * radius);
-			return Box(center, size);
-		}
+		public float radius = 0.5f;
+		internal override Bounds WorldBounds() => Box(Vector3.zero, new Vector3(2 * radius, Mathf.Max(2, 2 * radius), 2 * radius));
 	}
 	public class Rigidbody : Component
 	{
 		public bool isKinematic;
-		public Vector3 velocity;
 	}
 
 	public class Renderer : Component
@@ -55,14 +46,8 @@ namespace UnityEngine
 	public class MeshRenderer : Renderer { }
 	public class LineRenderer : Renderer
 	{
-		internal Vector3[] mPoints = new Vector3[2];
-		internal float mStart = 1, mEnd = 1;
-		public void SetPosition(int index, Vector3 position) => mPoints[index] = position;
-		public void SetWidth(float start, float end) { mStart = start; mEnd = end; }
-	}
-	public class TrailRenderer : Renderer
-	{
-		public float time = 5;
+		public void SetPosition(int index, Vector3 position) { }
+		public void SetWidth(float start, float end) { }
 	}
 	public class MeshFilter : Component
 	{
@@ -72,7 +57,6 @@ namespace UnityEngine
 		public Mesh mesh
 		{
 			get { if (!mOwn) { mShared = mShared == null ? new Mesh() : (Mesh)mShared.CloneAsset(); mOwn = true; } return mShared; }
-			set { mShared = value; mOwn = true; }
 		}
 	}
 
@@ -100,16 +84,15 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float volume = 1;
 		public bool loop;
-		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
+		public void Play() { }
+		public void Stop() { }
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1) { }
 	}
 	public class AudioListener : Behaviour
 	{
 		public static bool pause;
 	}
-	public enum AudioSpeakerMode { Raw, Mono, Stereo, Quad, Surround, Mode5point1, Mode7point1, Prologic }
+	public enum AudioSpeakerMode { Stereo }
 	public static class AudioSettings
 	{
 		public static AudioSpeakerMode driverCaps => AudioSpeakerMode.Stereo;
@@ -119,9 +102,7 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		public float time;
-		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
+		public void Play() { }
 	}
 	public class TextMesh : Component
 	{

@@ -13,7 +13,7 @@ namespace UnityEngine
 		internal static List<MonoBehaviour> sBehaviours = new List<MonoBehaviour>();
 		internal static List<Collider> sColliders = new List<Collider>();
 		internal static List<Coroutine> sCoroutines = new List<Coroutine>();
-		internal static List<(Object, float)> sDestroyQueue = new List<(Object, float)>();
+		internal static List<Object> sDestroyQueue = new List<Object>();
 		internal static int sLoading;
 
 		public static void LoadScene(Action build)
@@ -36,7 +36,7 @@ namespace UnityEngine
 			Physics.CheckTriggers();
 			Each("LateUpdate");
 			Each("OnGUI");
-			foreach (var d in sDestroyQueue.ToArray()) if (d.Item2 <= Time.time) { sDestroyQueue.Remove(d); DestroyNow(d.Item1); }
+			foreach (Object d in sDestroyQueue.ToArray()) { sDestroyQueue.Remove(d); DestroyNow(d); }
 			Input.EndFrame();
 			sCoroutines.RemoveAll(c => c.mDone);
 			sObjects.RemoveAll(o => o.mDestroyed);

@@ -28,7 +28,6 @@ namespace UnityEngine
 		public AudioSource audio => GetComponent<AudioSource>();
 		public Renderer renderer => GetComponent<Renderer>();
 		public Rigidbody rigidbody => GetComponent<Rigidbody>();
-		public Camera camera => GetComponent<Camera>();
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type)
@@ -42,12 +41,7 @@ namespace UnityEngine
 
 		public Component GetComponent(Type t) => mComps.FirstOrDefault(c => !c.mDestroyed && t.IsInstanceOfType(c));
 		public T GetComponent<T>() where T : Component => (T)GetComponent(typeof(T));
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in mComps)
-				for (Type t = c.GetType(); t != null; t = t.BaseType) if (!c.mDestroyed && t.Name == type) return c;
-			return null;
-		}
+		public Component GetComponent(string type) => mComps.FirstOrDefault(c => !c.mDestroyed && c.GetType().Name == type);
 		public T[] GetComponents<T>() where T : Component => mComps.OfType<T>().Where(c => !c.mDestroyed).ToArray();
 		internal IEnumerable<GameObject> Tree(bool includeInactive)
 		{
@@ -67,8 +61,7 @@ namespace UnityEngine
 		}
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = 0) => Message("SendMessage", new[] { this }, methodName, value, options);
 		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = 0) => Message("BroadcastMessage", Tree(false), methodName, value, options);
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+		public void BroadcastMessage(string methodName, SendMessageOptions options) => Message("BroadcastMessage", Tree(false), methodName, null, options);
 
 		public static GameObject Find(string name)
 		{

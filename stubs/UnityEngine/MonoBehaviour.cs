@@ -1,20 +1,14 @@
 // Stand-in for the Unity 4 engine's MonoBehaviour, coroutines and yield instructions.
-using System;
 using System.Collections;
-using System.Collections.Generic;
 namespace UnityEngine
 {
-	public class YieldInstruction { }
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal float mSeconds;
 		public WaitForSeconds(float seconds) { mSeconds = seconds; }
 	}
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone => true;
-	}
-	public sealed class Coroutine : YieldInstruction
+	public class AsyncOperation { }
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour mOwner;
 		internal IEnumerator mRoutine;
@@ -38,9 +32,6 @@ namespace UnityEngine
 			return EngineLoop.StartCo(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null), methodName);
 		}
 		public void StopCoroutine(string methodName) { foreach (Coroutine c in EngineLoop.sCoroutines) if (c.mOwner == this && c.mName == methodName) EngineLoop.StopCo(c); }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in EngineLoop.sCoroutines) if (c.mOwner == this && c.mRoutine == routine) EngineLoop.StopCo(c); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) EngineLoop.StopCo(routine); }
 		public void StopAllCoroutines() { foreach (Coroutine c in EngineLoop.sCoroutines) if (c.mOwner == this) EngineLoop.StopCo(c); }
-
 	}
 }

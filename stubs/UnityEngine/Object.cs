@@ -12,8 +12,8 @@ namespace UnityEngine
 		public string name { get => this is Component c ? c.mGo.mName : mName; set { if (this is Component c) c.mGo.mName = value; else mName = value; } }
 		public int GetInstanceID() => mId;
 		internal virtual Object CloneAsset() { Object o = (Object)MemberwiseClone(); o.mId = ++sNextId; o.mName += "(Clone)"; return o; }
-		public static void Destroy(Object obj, float t = 0) { if ((object)obj != null) EngineLoop.sDestroyQueue.Add((obj, Time.time + t)); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => EngineLoop.DestroyNow(obj);
+		public static void Destroy(Object obj) { if ((object)obj != null) EngineLoop.sDestroyQueue.Add(obj); }
+		public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
 		public static Object Instantiate(Object original) => EngineLoop.Clone(original, null, null);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => EngineLoop.Clone(original, position, rotation);
 		public static Object FindObjectOfType(Type type) => EngineLoop.FindAll(type).FirstOrDefault();
@@ -37,17 +37,12 @@ namespace UnityEngine
 		public AudioSource audio => mGo.audio;
 		public Renderer renderer => mGo.renderer;
 		public Rigidbody rigidbody => mGo.rigidbody;
-		public Camera camera => mGo.camera;
-		public Component GetComponent(Type t) => mGo.GetComponent(t);
 		public Component GetComponent(string t) => mGo.GetComponent(t);
 		public T GetComponent<T>() where T : Component => mGo.GetComponent<T>();
-		public T[] GetComponents<T>() where T : Component => mGo.GetComponents<T>();
 		public T GetComponentInChildren<T>() where T : Component => mGo.GetComponentInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component => mGo.GetComponentsInChildren<T>(includeInactive);
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = 0) => mGo.SendMessage(methodName, value, options);
-		public void SendMessage(string methodName, SendMessageOptions options) => mGo.SendMessage(methodName, null, options);
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = 0) => mGo.BroadcastMessage(methodName, value, options);
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => mGo.BroadcastMessage(methodName, null, options);
+		public void BroadcastMessage(string methodName, SendMessageOptions options) => mGo.BroadcastMessage(methodName, options);
 	}
 
 	public class Behaviour : Component

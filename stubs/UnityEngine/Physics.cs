@@ -4,20 +4,16 @@ namespace UnityEngine
 {
 	public struct RaycastHit
 	{
-		public Vector3 point;
-		public float distance;
 		public Collider collider;
-		public Transform transform => collider != null ? collider.transform : null;
 	}
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
 		static HashSet<(Collider, Collider)> sTouching = new HashSet<(Collider, Collider)>();
 
 		static bool Live(Collider c) => !c.mDestroyed && c.enabled && c.mGo.activeInHierarchy;
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask)
 		{
 			hitInfo = default;
 			Ray ray = new Ray(origin, direction);
@@ -28,13 +24,10 @@ namespace UnityEngine
 				Bounds b = c.bounds;
 				if (b.Contains(origin) || !b.IntersectRay(ray, out float d) || d > best) continue;
 				best = d;
-				hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = c };
+				hitInfo = new RaycastHit { collider = c };
 			}
 			return hitInfo.collider != null;
 		}
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(origin, direction, out RaycastHit h, distance, layerMask);
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out hitInfo, distance, layerMask);
-		public static bool Raycast(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out RaycastHit h, distance, layerMask);
 
 		internal static void CheckTriggers()
 		{

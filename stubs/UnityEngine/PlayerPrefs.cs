@@ -9,17 +9,16 @@ namespace UnityEngine
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, object> sPrefs;
-		internal static string Folder
+		static string FilePath
 		{
 			get
 			{
 				string d = Environment.GetEnvironmentVariable("PLAYERPREFS_DIR");
 				d = string.IsNullOrEmpty(d) ? Path.Combine(Path.GetTempPath(), "playerprefs") : d;
 				Directory.CreateDirectory(d);
-				return d;
+				return Path.Combine(d, "playerprefs.txt");
 			}
 		}
-		static string FilePath => Path.Combine(Folder, "playerprefs.txt");
 		static Dictionary<string, object> Prefs
 		{
 			get

@@ -25,13 +25,13 @@ namespace UnityEngine
 
 	public struct Resolution
 	{
-		public int width, height, refreshRate;
+		public int width, height;
 	}
 	public static class Screen
 	{
 		public static int width = 960, height = 544;
 		public static bool fullScreen = true;
-		public static Resolution currentResolution => new Resolution { width = 960, height = 544, refreshRate = 60 };
+		public static Resolution currentResolution => new Resolution { width = 960, height = 544 };
 		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 	}
 
@@ -45,7 +45,6 @@ namespace UnityEngine
 		public static int targetFrameRate = -1;
 		public static string dataPath => Path.Combine(Directory.GetCurrentDirectory(), "Assets");
 		public static void LoadLevelAdditive(string name) => Debug.Log("LoadLevelAdditive " + name + ": no scenes in this build");
-		public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
 		public static void Quit() => Debug.Log("Application.Quit");
 	}
 
@@ -56,7 +55,6 @@ namespace UnityEngine
 	public static class RenderSettings
 	{
 		public static Color ambientLight, fogColor;
-		public static bool fog;
 		public static Material skybox;
 	}
 	public static class SystemInfo
@@ -67,7 +65,7 @@ namespace UnityEngine
 	{
 		internal static void Reset()
 		{
-			Application.isEditor = Debug.isDebugBuild = RenderSettings.fog = AudioListener.pause = false;
+			Application.isEditor = Debug.isDebugBuild = AudioListener.pause = false;
 			Application.targetFrameRate = -1;
 			Screen.SetResolution(960, 544, true);
 			QualitySettings.shadowDistance = 150;
@@ -85,10 +83,7 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random sRng = new System.Random();
-		static int sSeed;
-		public static int seed { get => sSeed; set { sSeed = value; sRng = new System.Random(value); } }
-		public static float value => (float)sRng.NextDouble();
-		public static float Range(float min, float max) => min + value * (max - min);
+		public static float Range(float min, float max) => min + (float)sRng.NextDouble() * (max - min);
 		public static int Range(int min, int max) => min >= max ? min : sRng.Next(min, max);
 	}
 

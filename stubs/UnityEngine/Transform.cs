@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 namespace UnityEngine
 {
-	public enum Space { World, Self }
-
 	public class Transform : Component, IEnumerable
 	{
 		internal Transform mParent;
@@ -23,7 +21,6 @@ namespace UnityEngine
 		public Vector3 lossyScale => mParent == null ? localScale : Vector3.Scale(mParent.lossyScale, localScale);
 		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -35,38 +32,31 @@ namespace UnityEngine
 			p = Quaternion.Inverse(localRotation) * ((mParent == null ? p : mParent.InverseTransformPoint(p)) - localPosition);
 			return new Vector3(p.x / localScale.x, p.y / localScale.y, p.z / localScale.z);
 		}
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) => Turn(Quaternion.Euler(eulers), relativeTo);
-		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Turn(Quaternion.Euler(x, y, z), relativeTo);
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) => Turn(Quaternion.AngleAxis(angle, axis), relativeTo);
-		void Turn(Quaternion q, Space s) { if (s == Space.Self) localRotation *= q; else rotation = q * rotation; }
+		public void Rotate(float x, float y, float z) => localRotation *= Quaternion.Euler(x, y, z);
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
 			position = point + q * (position - point);
 			rotation = q * rotation;
 		}
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) { if (worldPosition != position) rotation = Quaternion.LookRotation(worldPosition - position, worldUp); }
-		public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-		public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+		public void LookAt(Vector3 worldPosition) { if (worldPosition != position) rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up); }
 
-		public Transform parent { get => mParent; set => SetParent(value); }
-		public void SetParent(Transform p, bool worldPositionStays = true)
+		public Transform parent
 		{
-			if (p == mParent) return;
-			Vector3 pos = position, sc = lossyScale; Quaternion rot = rotation;
-			mParent?.mChildren.Remove(this);
-			mParent = p;
-			p?.mChildren.Add(this);
-			if (worldPositionStays)
+			get => mParent;
+			set
 			{
-				Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+				if (value == mParent) return;
+				Vector3 pos = position, sc = lossyScale; Quaternion rot = rotation;
+				mParent?.mChildren.Remove(this);
+				mParent = value;
+				value?.mChildren.Add(this);
+				Vector3 ps = value == null ? Vector3.one : value.lossyScale;
 				position = pos; rotation = rot; localScale = new Vector3(sc.x / ps.x, sc.y / ps.y, sc.z / ps.z);
+				EngineLoop.Refresh(mGo);
 			}
-			EngineLoop.Refresh(mGo);
 		}
-		public Transform root => mParent == null ? this : mParent.root;
 		public int childCount => mChildren.Count;
 		public Transform GetChild(int index) => mChildren[index];
 		public bool IsChildOf(Transform p) => this == p || (mParent != null && mParent.IsChildOf(p));

@@ -10,11 +10,10 @@ namespace UnityEngine
 	{
 		List<string> mFields = new List<string>();
 		public void AddField(string fieldName, string value) => mFields.Add(Uri.EscapeDataString(fieldName) + "=" + Uri.EscapeDataString(value ?? ""));
-		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 		public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", mFields));
 	}
 
-	public class WWW : IDisposable
+	public class WWW
 	{
 		static HttpClient sClient = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		static List<Task> sPending = new List<Task>();
@@ -65,11 +64,9 @@ namespace UnityEngine
 			lock (sPending) { t = sPending.ToArray(); sPending.Clear(); }
 			if (t.Length > 0) Task.WaitAll(t, TimeSpan.FromSeconds(30));
 		}
-		internal static void Reset() => WaitPending();
 		public bool isDone => mTask.IsCompleted;
 		public string error => isDone ? mError : null;
 		public string text => isDone && mBytes != null ? Encoding.UTF8.GetString(mBytes).TrimStart('\uFEFF') : "";
 		public Texture2D texture => new Texture2D(8, 8);
-		public void Dispose() { }
 	}
 }
