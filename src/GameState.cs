@@ -832,7 +832,7 @@ public class GameState : MonoBehaviour {
 			return -1;
 		
 		
-		long timeDiff = (long)(Time.time - timeLeftFetchedTime) * 1000;
+		long timeDiff = (long)((Time.time - timeLeftFetchedTime) * 1000);
 		
 		return todaysWorldTimeLeftMS  - timeDiff;
 	}

@@ -497,7 +497,7 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
 		foreach (Transform child in list_Board.transform)
 		{
 			UILabel label = child.FindChild("username").GetComponent<UILabel>();
-			if (label != null && label.text == this.name)
+			if (label != null)
 			{
 				Transform avatarSprite = child.Find("Avatar BG/steamavatar");
 				if (avatarSprite != null)

@@ -88,7 +88,12 @@ public class NewsFetcher : MonoBehaviour
 			// Expects a JSON array of objects with string fields id, headline, text, linkurl and
 			// imageurl; every item starts without a texture.
 			object json = MiniJSON.Json.Deserialize(response);
-			IList itemList = (IList) json;
+			IList itemList = json as IList;
+			if (itemList == null)
+			{
+				if (listener != null) listener.OnNewsFailed("unexpected response");
+				yield break;
+			}
 			List<NewsItem> allNewsItems = new List<NewsItem>(itemList.Count);
 			
 			int itemIndex = 0;

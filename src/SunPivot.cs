@@ -112,9 +112,9 @@ public class SunPivot : MonoBehaviour {
 			return; // don't update while paused!
 		}
     
-		// Runs every other frame, so deltaTime is measured from lastUpdateTime and spans two
-		// frames.
-		if (Time.frameCount % 2 != 0)
+		// Runs every other frame (and straight from ResetRound), so deltaTime is measured from
+		// lastUpdateTime and spans two frames.
+		if (Time.frameCount % 2 != 0 && lastUpdateTime != Time.time)
 		{
 		    return;
 		}

@@ -56,8 +56,7 @@ public class TrailTwist : MonoBehaviour {
 		for (int i = 0; i < twistObjects.Length; ++i) {
 			if (origVertPos[i] == null) {
 				Debug.Log("Couldn't find origVertPos for TrailTwist.origVertPos " + i);
-				// One missing MeshFilter stops every later object from being twisted too.
-				return;
+				continue;
 			}
 
 			MeshFilter newMesh = newMeshes[i];

@@ -424,7 +424,8 @@ public class WorldSpawnManager : MonoBehaviour
 		// Each chunk is divided into 64 × 64 cells. This is one cell's width.
 		subGridWidth = GridSize() / mChunkSubgridSubdivisions;
 		mCloudColor = Color.white;
-		mShadowPlaneObj = new GameObject();
+		if(!mShadowPlaneObj)
+			mShadowPlaneObj = new GameObject();
 
 		stageCaches = new WorldStage[1];
 		for(int i=0;i<stageCaches.Length;++i)
@@ -437,7 +438,10 @@ public class WorldSpawnManager : MonoBehaviour
 
 		// do any cleanup from previous round, if needed
 		if(!init)
+		{
 			CleanupWorld(false);
+			CreateWhizByObjects();
+		}
 
 		if(init)
     {
@@ -1003,7 +1007,7 @@ public class WorldSpawnManager : MonoBehaviour
 	{
 		int numRemain = this.currentStageGridRemaining; // how many blocks are left
 		// make sure this doesn't take us past the current block
-		float leftInCurrentBlock = GridSize() - (player.transform.position.x / GridSize());
+		float leftInCurrentBlock = GridSize() - (player.transform.position.x % GridSize());
 		player.transform.position = player.transform.position + (Vector3.right * (leftInCurrentBlock + (numRemain * GridSize())));
 		currentStageGridRemaining = 1;
 		PostPlayerUpdate();
@@ -1099,7 +1103,7 @@ public class WorldSpawnManager : MonoBehaviour
       {	
         GameObject whizbyObj = (GameObject)GameObject.Instantiate(mWhooshSoundPrefabObj);
 		// Registered for round cleanup so it is destroyed on exit. Having no spawn script, it is
-		// also destroyed between rounds.
+		// also destroyed between rounds, and StartRound refills the pool.
 		AddRoundCleanupObj( whizbyObj );
         WhizbyObjects.Push( whizbyObj );
       }
@@ -1444,6 +1448,7 @@ public class WorldSpawnManager : MonoBehaviour
 		{
 			cloud.renderer.material = mCloudMaterial;
 		}
+		Destroy(mat);
 	}
 	
 	private byte[] GetChunkSpawnFootprint(int chunkIndex)
@@ -1755,13 +1760,13 @@ public class WorldSpawnManager : MonoBehaviour
 	public static void EnableSpawnObject_Rendering(SpawnObjectScriptBase obj, bool active)
 	{
 		// "hide" all the renderers, but still return true to active hierarchy, so animations are OK
-		obj.SetSpawnableActive_Renderers(true);
-		obj.gameObject.SetActive( active );
+		obj.SetSpawnableActive_Renderers(active);
+		obj.gameObject.SetActive( true );
 	}
 	
 	public static void EnableSpawnObject_Collision(SpawnObjectScriptBase obj, bool active)
 	{
-		obj.SetSpawnableActive_Collision(true);
+		obj.SetSpawnableActive_Collision(active);
 	}
 	
 	public SpawnObjectScriptBase GetBuildingFromBucket(int classIdx, Vector3 spawnPosition, Quaternion spawnRotation, bool executeSpawnEvents = true)
@@ -2023,7 +2028,7 @@ classIdx++;
 			
 			// Pattern entries are read in order from FindRowStartIdx. Row r covers grid indices
 			// r*64 to r*64+63, and the first index beyond the row end stops the scan.
-			if(spawnGridPos > rowEndY)
+			if(spawnGridPos >= rowEndY)
 				break; // we're done with this row
 			
 			// this is an invalid spot, or the object is disabled, probably found "unbuilt"

@@ -37,6 +37,9 @@ public class RoundEndTests : GameTest
 
 		Run("click PlayAgainBtn", "wait 0.2");
 		Assert.Equal(CurrentGameState.GS_Playing, game.mCurrentState);
+		// the whoosh pool holds live objects again, not those the round cleanup destroyed
+		Assert.NotEmpty(game.spawnManager.WhizbyObjects);
+		Assert.All(game.spawnManager.WhizbyObjects, w => Assert.True(w));
 		Crash();
 		// from the second round on, the objectives hint waits for its target's click
 		Run("wait 2.5", "press Return", "wait 0.5");

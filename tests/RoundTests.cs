@@ -55,6 +55,17 @@ public class RoundTests : GameTest
 		Assert.Equal(CurrentGameState.GS_GameOver, game.mCurrentState);
 		Assert.Contains("label EpitaphLabel: You crashed.", Output);
 		Assert.DoesNotContain("Error:", Output);
+
+		// an entry on the first cell of a row spawns with that row only
+		ChunkSpawnPattern edge = new ChunkSpawnPattern();
+		edge.spawnObjects.Add(new WorldObj { gridIdx = 63 });
+		edge.spawnObjects.Add(new WorldObj { gridIdx = 64 });
+		patterns.Add(edge);
+		SpawnedChunk chunk = ((SpawnedChunk[])typeof(WorldSpawnManager).GetField("mChunks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sm))[0];
+		chunk.mPatternIdx = patterns.Count - 1;
+		int spawned = chunk.activeBuildings.mPool.Count;
+		sm.SpawnRow(50, 0, 0, null, 0);
+		Assert.Equal(spawned + 1, chunk.activeBuildings.mPool.Count);
 	}
 
 	[Fact]

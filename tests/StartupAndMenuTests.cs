@@ -281,19 +281,27 @@ public class StartupAndMenuTests : GameTest
 		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		server.Start();
 		string posted = null;
+		// the list, then an empty body
+		string[] bodies = { "[{\"id\":\"7\",\"headline\":\"H\",\"text\":\"T\",\"linkurl\":\"http://l\",\"imageurl\":\"http://i\"},"
+			+ "{\"id\":\"8\",\"headline\":\"H2\",\"text\":\"T2\",\"linkurl\":\"http://l2\",\"imageurl\":\"\"}]", "" };
 		Task serve = Task.Run(() =>
 		{
-			HttpListenerContext c = server.GetContext();
-			posted = new StreamReader(c.Request.InputStream).ReadToEnd();
-			byte[] body = Encoding.UTF8.GetBytes("[{\"id\":\"7\",\"headline\":\"H\",\"text\":\"T\",\"linkurl\":\"http://l\",\"imageurl\":\"http://i\"},"
-				+ "{\"id\":\"8\",\"headline\":\"H2\",\"text\":\"T2\",\"linkurl\":\"http://l2\",\"imageurl\":\"\"}]");
-			c.Response.OutputStream.Write(body, 0, body.Length);
-			c.Response.Close();
+			foreach (string answer in bodies)
+			{
+				HttpListenerContext c = server.GetContext();
+				posted = new StreamReader(c.Request.InputStream).ReadToEnd();
+				byte[] body = Encoding.UTF8.GetBytes(answer);
+				c.Response.OutputStream.Write(body, 0, body.Length);
+				c.Response.Close();
+			}
 		});
-		NewsCatcher catcher = new NewsCatcher();
+		NewsCatcher catcher = new NewsCatcher(), empty = new NewsCatcher();
 		try
 		{
 			NewsFetcher.Get("http://127.0.0.1:" + port + "/news", "rts", "sku 1", 10f, catcher);
+			EngineLoop.Step();
+			EngineLoop.Step();
+			NewsFetcher.Get("http://127.0.0.1:" + port + "/news", "rts", "sku 1", 10f, empty);
 			EngineLoop.Step();
 			EngineLoop.Step();
 			serve.Wait(5000);
@@ -309,6 +317,7 @@ public class StartupAndMenuTests : GameTest
 		Assert.Equal(new[] { "7", "H", "T", "http://l", "http://i" }, new[] { item.iD, item.title, item.description, item.clickURL, item.imageURL });
 		Assert.Null(item.texture);
 		Assert.Equal("H2", catcher.items[1].title);
+		Assert.NotNull(empty.failure);
 	}
 
 	[Fact]
