@@ -108,7 +108,7 @@ public interface IPlatform
     string[]  GetTags();
 
 
-    List<WorldInfo> GetLocaUserlUGCLevelInfo();
+    List<WorldInfo> GetLocalUserUGCLevelInfo();
     IEnumerator GetAllUGCWorldInfos(Action<List<WorldInfo>> OnComplete);
     IEnumerator UnsubscribeFromLevel(WorldInfo info, Action onComplete, Action onFail);
 	

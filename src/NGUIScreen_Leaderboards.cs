@@ -216,16 +216,16 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
 	public void UpdateNavButtonStates()
 	{
 		// Check if we can go left or right
-		int query_start_index = Platform.GetDailyLeaderboardHistoryCount();		
+		int dailyHistoryCount = Platform.GetDailyLeaderboardHistoryCount();		
 		// The day selector appears only on daily boards with more than one day of history.
-		if (CurrentLeaderboardType() == LeaderboardType.Daily && query_start_index > 1)
+		if (CurrentLeaderboardType() == LeaderboardType.Daily && dailyHistoryCount > 1)
 		{
 			daySelectorRoot.SetActive(true);
 						
 			nextDayButton.SetActive(dailyBoardDaysOffset < 0);
 			// The oldest day you can reach is history count minus one days back. For example, a
 			// count of 7 allows offsets from 0 to -6.
-			prevDayButton.SetActive(dailyBoardDaysOffset > -(query_start_index-1));
+			prevDayButton.SetActive(dailyBoardDaysOffset > -(dailyHistoryCount-1));
 			
 			// Update date index
 			if (dailyBoardDaysOffset == 0)
@@ -377,14 +377,14 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
 	{
 		dailyBoardDaysOffset += offset;
 
-		int query_start_index = Platform.GetDailyLeaderboardHistoryCount();
+		int dailyHistoryCount = Platform.GetDailyLeaderboardHistoryCount();
 		// The server's index plus the offset, wrapped into [0, count). For example, an index of 1,
 		// an offset of -3 and a count of 7 give -2, then 5.
 		dailyBoardGlobalIndex = Game().serverInfo.leaderboardIndex + dailyBoardDaysOffset;
 
 		if (dailyBoardGlobalIndex < 0)
-			dailyBoardGlobalIndex += query_start_index;
-		dailyBoardGlobalIndex %= query_start_index;
+			dailyBoardGlobalIndex += dailyHistoryCount;
+		dailyBoardGlobalIndex %= dailyHistoryCount;
 
 		Platform.SetLeaderboardDailyIndex(dailyBoardGlobalIndex);
 	}

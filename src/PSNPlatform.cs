@@ -431,7 +431,7 @@ public class PSNPlatform : MonoBehaviour, IPlatform
 		return new string[0];
 	}
 
-	public List<WorldInfo> GetLocaUserlUGCLevelInfo()
+	public List<WorldInfo> GetLocalUserUGCLevelInfo()
 	{
 		return new List<WorldInfo>();
 	}

@@ -149,12 +149,12 @@ public class Powerup_RandomSpawner : SpawnObjectScriptBase
 
     public static void RecyclePowerup(int prefabIndex, GameObject powerup)
     {
-        Powerup obs = powerup.GetComponent<Powerup>();
-        obs.StopAllCoroutines();
-        obs.SetSpawnableActive(false);
-        obs.SetOwnerSpawner(null, -1);
+        Powerup p = powerup.GetComponent<Powerup>();
+        p.StopAllCoroutines();
+        p.SetSpawnableActive(false);
+        p.SetOwnerSpawner(null, -1);
         // The tag marks pooled instances apart from live ones tagged spawned_powerups.
-        obs.gameObject.tag = WorldSpawnManager.TAG_RECYCLED_POWERUP;
+        p.gameObject.tag = WorldSpawnManager.TAG_RECYCLED_POWERUP;
         mPowerupPools[prefabIndex].Enqueue(powerup);
     }
 

@@ -558,14 +558,14 @@ public class SunPivot : MonoBehaviour {
 	public float GetCurrentIntensity() {
 		// Starts from the world default, so any intensity set on the shadow path in Update is
 		// replaced in UpdateSunColor.
-		float baseColor = worldDef.sunLightDefaultIntensity;
+		float intensity = worldDef.sunLightDefaultIntensity;
 		for (int i = 0; i < mLightAndColorOverrides.Count; ++i) {
 			LightOverrideInstance instance = mLightAndColorOverrides[i];
 			if (instance.mOverride.mOverrideSunIntensity) {
 				float colorWeight = instance.mOverride.mBlendWeight * instance.mCurrentWeight;
-				baseColor = Mathf.Lerp(baseColor, instance.mOverride.mSunIntensity, colorWeight);
+				intensity = Mathf.Lerp(intensity, instance.mOverride.mSunIntensity, colorWeight);
 			}
 		}
-		return baseColor;
+		return intensity;
 	}
 }

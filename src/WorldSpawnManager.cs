@@ -2082,19 +2082,19 @@ classIdx++;
   
   public static float CalculatePowerupScale()
   {
-    float backboneMagnetScale = 1f;
+    float magnetScale = 1f;
 		GameState gs = GameState.Instance();
 			// Magnet is checked first, so if both are active the scale is 2.
 			if(gs.mStatsLogic.IsAbilityActive(gs.mStats, ItemID.Ability_Magnet))
       {
-        backboneMagnetScale = 2f;
+        magnetScale = 2f;
       }
 			else if(gs.mStatsLogic.IsAbilityActive(gs.mStats, ItemID.Ability_Magnet2))
       {
-        backboneMagnetScale = 4f;
+        magnetScale = 4f;
       }
     
-    powerupScale = backboneMagnetScale;
+    powerupScale = magnetScale;
     return powerupScale;
   }
   
