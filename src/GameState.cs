@@ -222,7 +222,7 @@ public class GameState : MonoBehaviour {
 		mAllGameTypes.Add(new LocalWorldData("Credits", "Playable Race The Sun credits", "Credits", BUILTIN_WORLD_DIR, true, true, false, ItemID.Undefined));
 		
         mLocalPortalWorlds = new List<WorldInfo>(3);
-		mLocalPortalWorlds.Add((WorldInfo)new LocalWorldData("The Void", string.Empty, "Void", BUILTIN_WORLD_DIR, false, false, false,  ItemID.Undefined));	//this is the only builtin portal world
+		mLocalPortalWorlds.Add(new LocalWorldData("The Void", string.Empty, "Void", BUILTIN_WORLD_DIR, false, false, false,  ItemID.Undefined));	//this is the only builtin portal world
     }
 
 	public void SetAnalyticsEnabled(bool enabled)
@@ -698,7 +698,7 @@ public class GameState : MonoBehaviour {
 	{
 		Debug.Log("starting edit mode.");
 		bool success = true;
-		editor = (WorldEditor)((GameObject)Instantiate(editorPrefab.gameObject)).GetComponent<WorldEditor>();
+		editor = ((GameObject)Instantiate(editorPrefab.gameObject)).GetComponent<WorldEditor>();
 		
 		editor.Init();
 		
@@ -1026,9 +1026,7 @@ public class GameState : MonoBehaviour {
 		
 		bPlayingApocalypseMode = worldInfo.IsBuiltInWorld() && worldInfo.localFile.name.Contains("Apocalypse");
 
-        bool useOptimization = false;
-
-        useOptimization = worldInfo.optimizedLoad;
+        bool useOptimization = worldInfo.optimizedLoad;
 
         if (!useOptimization)
         {

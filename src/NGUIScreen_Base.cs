@@ -112,7 +112,6 @@ public class NGUIScreen_Base : MonoBehaviour {
 
     public virtual void OnDisable()
     {
-        GameObject currSelectedObj = NGUIManager.SelectedObject();
     }
 	
 	public virtual void BrowseLeft() {}

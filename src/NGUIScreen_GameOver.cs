@@ -317,7 +317,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
 			endGameStats[3] = "Max Multiplier: " + (player.LastRoundMaxMultiplier()).ToString("n0");
 			endGameStats[4] = "Distance Traveled: " + ((int)player.Distance()).ToString("n0");
 			
-			string personalHighText = score.ToString("n0");
+			string personalHighText;
 			// BestScore equals Score only when this round set or tied the record, which triggers
 			// the highscore animation.
 			if(personalHighscore == score)

@@ -239,8 +239,6 @@ public class SaveGame : MonoBehaviour
 		
 		Dictionary<string, object> result = new Dictionary<string, object>(numKeys);
 		
-		int mismatches = 0;
-		
 		for( int i = 0; i < numKeys; i++ )
 		{
 			SaveKeySignature key = allSaveKeys[i];
@@ -342,12 +340,8 @@ public class SaveGame : MonoBehaviour
 		// result hold slot keys 0 to 2.
 		for( int i = 0; i < numObj; i++ )
 		{
-			object remoteVal = null;
-			
 			string keyProg = PlayerStats.STATNAME_OBJECTIVE_PROGRESS + i;
 			string keySlot = PlayerStats.STATNAME_OBJECTIVE_SLOT + i;
-			
-			remote.TryGetValue( (PlayerStats.STATNAME_OBJECTIVE_SLOT + i), out remoteVal );
 			
 			int valSlot = (int)result[keySlot];
 			int localSlot = (int)local[keySlot];
@@ -567,7 +561,7 @@ public class SaveGame : MonoBehaviour
 	{
 		if( save )
 		{
-			SaveGame.SetInt( key, (int)val );
+			SaveGame.SetInt( key, val );
 			return true;
 		}
 		else if( forceLoadDefaults )
@@ -587,7 +581,7 @@ public class SaveGame : MonoBehaviour
 	{
 		if( save )
 		{
-			SaveGame.SetLong( key, (long)val );
+			SaveGame.SetLong( key, val );
 			return true;
 		}
 		else if( forceLoadDefaults )

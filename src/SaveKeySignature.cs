@@ -21,8 +21,8 @@ public class SaveKeySignature
 
         switch (type)
         {
-            case SaveKeyType.Float: return (float)0f;
-            case SaveKeyType.Int: return (int)0;
+            case SaveKeyType.Float: return 0f;
+            case SaveKeyType.Int: return 0;
             case SaveKeyType.Long: return (long)0;
             case SaveKeyType.String: return string.Empty;
         }

@@ -28,7 +28,7 @@ public class SpawnPatternUtils : MonoBehaviour
 	public static void GetSpaceRowCol( int spaceIndex, out int row, out int col )
 	{
 		int res = WorldSpawnManager.mChunkSubgridSubdivisions;
-		row = (int)spaceIndex / res;
+		row = spaceIndex / res;
 		col = spaceIndex % res;
 	}
 	
@@ -41,7 +41,7 @@ public class SpawnPatternUtils : MonoBehaviour
 		List<WorldObj> spawnObjects = p.spawnObjects;
 		// ushort limits a pattern to 65535 objects.
 		ushort insertIndex = (ushort)spawnObjects.Count;
-		for( int i = (int)spawnObjects.Count - 1; i >= 0; i-- )
+		for( int i = spawnObjects.Count - 1; i >= 0; i-- )
 		{
 			if( spawnObjects[i].gridIdx < gridIndex )
 			{
@@ -57,7 +57,7 @@ public class SpawnPatternUtils : MonoBehaviour
 	{
 		// the arrays should be sorted
 		ushort insertIndex = FindInsertIndex( p, gridIdx );
-		p.spawnObjects.Insert( (int)insertIndex, new WorldObj( gridIdx, objectValue ) );
+		p.spawnObjects.Insert( insertIndex, new WorldObj( gridIdx, objectValue ) );
 	}
 	
 	public static void RemoveObjectFromPattern( ChunkSpawnPattern p, WorldObj objToRemove )
@@ -156,8 +156,8 @@ public class SpawnPatternUtils : MonoBehaviour
 		int count = spacesToPlace.Length;
 		for( int i = 0; i < count; i++ )
 		{
-			int row = spacesToPlace[i].row + (int)rootRow;
-			int col = spacesToPlace[i].col + (int)rootCol;
+			int row = spacesToPlace[i].row + rootRow;
+			int col = spacesToPlace[i].col + rootCol;
 
 			int idx = row * WorldSpawnManager.mChunkSubgridSubdivisions + col;
 			// Spaces outside the array are skipped, but a column past the edge wraps into the next
@@ -170,7 +170,7 @@ public class SpawnPatternUtils : MonoBehaviour
 	public static int CalcNumBuildingsForDifficulty( float difficulty )
 	{
 		// Linear from 30 at difficulty 0 to 75 at 100; difficulty 50 gives 30+50*45/100 = 52.
-		int val = (int)( minBuildingCount + difficulty * ( maxBuildingCount - minBuildingCount ) / (float)100 );
+		int val = (int)( minBuildingCount + difficulty * ( maxBuildingCount - minBuildingCount ) / 100 );
 		return Mathf.Clamp( val, minBuildingCount, maxBuildingCount );
 	}
 		
@@ -180,15 +180,13 @@ public class SpawnPatternUtils : MonoBehaviour
 		
 		// The inverse of CalcNumBuildingsForDifficulty, clamped to 1..100; 52 objects gives
 		// (int)(100*22/45) = 48.
-		int res = Mathf.Clamp( (int)( 100f * ( bcount - minBuildingCount ) / (float)( maxBuildingCount - minBuildingCount ) ), 1, 100 );
-		return res;
+		return Mathf.Clamp( (int)( 100f * ( bcount - minBuildingCount ) / ( maxBuildingCount - minBuildingCount ) ), 1, 100 );
 	}
 	
 	
 	public static ChunkSpawnPattern GetNewSpawnPattern()
 	{
-		ChunkSpawnPattern ptrn = new ChunkSpawnPattern();
-		return ptrn;
+		return new ChunkSpawnPattern();
 	}
 	
 	public static bool IsSpaceTaken( int rootRow, int rootCol, ChunkSpawnPattern pattern )
@@ -233,9 +231,6 @@ public class SpawnPatternUtils : MonoBehaviour
 	public static void UpdateBuildingState( int classIdx, int gridIdx, ChunkSpawnPattern pattern, bool delete, 
 		WorldDefinition world )
 	{
-		int row, col;
-		// row and col are computed here but not used afterwards.
-		GetSpaceRowCol( gridIdx, out row, out col );
 		if( delete )
 		{
 			// delete part of pattern:

@@ -922,7 +922,7 @@ public class WorldSpawnManager : MonoBehaviour
 
 			// Every chosen parent has frequency 0, so each gets an equal share. Children with
 			// weight 0 stay at 0 because AssignWeightsToPatternSet only touches positive weights.
-			float uniformW = 1.0f / (float) chosenCount;
+			float uniformW = 1.0f / chosenCount;
 			AssignWeightsToPatternSet(chosenPatterns, uniformW);
 		}
 
@@ -1937,16 +1937,11 @@ public class WorldSpawnManager : MonoBehaviour
 			
 			BuildingPool pool = mBuildingPoolBuckets[classIdx];
 			int failures = 0;
-			string profileName = string.Empty;
 			while(pool.mPool.Count < numToSpawn)
 			{
-while(pool.mPool.Count < numToSpawn)
-{
-				SpawnObjectScriptBase building = null;
-
                 // Pooled copies are parked apart at RECYCLE_LOC: 300 up per copy already in the
                 // bucket and 1000 along z per class.
-                building = SpawnNewBuilding(classIdx, RECYCLE_LOC + new Vector3(0, 300 * (pool.mPool.Count), 1000 * classIdx), Quaternion.identity);
+                SpawnObjectScriptBase building = SpawnNewBuilding(classIdx, RECYCLE_LOC + new Vector3(0, 300 * (pool.mPool.Count), 1000 * classIdx), Quaternion.identity);
 
 				if(!building)
 				{
@@ -1975,9 +1970,8 @@ while(pool.mPool.Count < numToSpawn)
 					spawnedComplexity = 0;
 					yield return null;
 				}
-}
 			}
-classIdx++;
+			classIdx++;
 		}
 		}
 
@@ -2038,10 +2032,6 @@ classIdx++;
 				continue;
 			}
 
-			int spawnColGrid = spawnGridPos - rowStartY;
-			float rowX = this.GridSize() * gridX + row * subGridWidth;
-			float colY = this.GridSize() * gridY + spawnColGrid * subGridWidth;
-		
 			// => get the object prefab.
 			SpawnObjectInfo objW = worldDef.ObjectDefinitions[classIndex];
 
@@ -2056,9 +2046,6 @@ classIdx++;
 			}
 			
 			buildingsSpawnedThisFrame++;
-
-			Vector3 boundsMin = new Vector3( gridX * GridSize(), 0, gridY * GridSize() );
-			Vector3 boundsMax = boundsMin + new Vector3( GridSize(), 0, GridSize() );
 
 			// Tagging the chunk index lets CleanupChunks recycle only buildings still owned by
 			// this slot.
