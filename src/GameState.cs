@@ -251,7 +251,7 @@ public class GameState : MonoBehaviour {
 	// Called from SaveGame when settings have been saved.
 	public void SettingsSaved()
 	{
-		SetAnalyticsEnabled( (SaveGame.GetInt("send_stats",0) == 1) );
+		SetAnalyticsEnabled( (SaveGame.GetInt(SaveKeys.SendStats,0) == 1) );
 	}
 
     public void Update()
@@ -571,8 +571,8 @@ public class GameState : MonoBehaviour {
 		int musicVolume = (int)(mOptions.mMusicVolume * 100.0f);
 		int sfxVolume = (int)(mOptions.mSfXVolume * 100.0f);
         
-		SaveGame.SerializeItem(ref musicVolume, "opt_music_volume", save, 100);
-		SaveGame.SerializeItem(ref sfxVolume, "opt_sfx_volume", save, 100);
+		SaveGame.SerializeItem(ref musicVolume, SaveKeys.option_MusicVolume, save, 100);
+		SaveGame.SerializeItem(ref sfxVolume, SaveKeys.option_SFXVolume, save, 100);
 		
 		if(!save)
 		{

@@ -432,7 +432,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
 		NGUIManager.ActivateCodeEvent("DeathScreen_Right_Activate");
 		
 		nDeathTipIndex++;
-		SaveGame.SetInt("death_tip_index", nDeathTipIndex); // keeps track of the different messages
+		SaveGame.SetInt(SaveKeys.DeathTipIndex, nDeathTipIndex); // keeps track of the different messages
 		
 
 		if(RaceTheSunHUD.Instance())

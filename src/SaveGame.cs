@@ -35,14 +35,14 @@ public class SaveGame : MonoBehaviour
 		if( initialized == false )
 		{
 			initialized = true;
-			allSaveKeys.Add( new SaveKeySignature() { key = "LocalHighscore", type = SaveKeyType.Long, updateType = SaveUpdateType.Greater } );
-			allSaveKeys.Add( new SaveKeySignature() { key = "death_tip_index", updateType = SaveUpdateType.Greater } );
-			allSaveKeys.Add( new SaveKeySignature() { key = "gameversion", defaultVal = globalSaveVersion, updateType = SaveUpdateType.Greater } );
-			allSaveKeys.Add( new SaveKeySignature() { key = "gameversionstring", type = SaveKeyType.String, defaultVal = GameState.VersionString, updateType = SaveUpdateType.Greater } );
-			allSaveKeys.Add( new SaveKeySignature() { key = "showed_editor_help" } );
-			allSaveKeys.Add( new SaveKeySignature() { key = "opt_music_volume", defaultVal = 100 } );
-			allSaveKeys.Add( new SaveKeySignature() { key = "opt_sfx_volume", defaultVal = 100 } );
-			allSaveKeys.Add( new SaveKeySignature() { key = "disable_cloud_save", defaultVal = 0 } );
+			allSaveKeys.Add( new SaveKeySignature() { key = SaveKeys.LocalHighscore, type = SaveKeyType.Long, updateType = SaveUpdateType.Greater } );
+			allSaveKeys.Add( new SaveKeySignature() { key = SaveKeys.DeathTipIndex, updateType = SaveUpdateType.Greater } );
+			allSaveKeys.Add( new SaveKeySignature() { key = SaveKeys.saveFileVersion, defaultVal = globalSaveVersion, updateType = SaveUpdateType.Greater } );
+			allSaveKeys.Add( new SaveKeySignature() { key = SaveKeys.gameVersion, type = SaveKeyType.String, defaultVal = GameState.VersionString, updateType = SaveUpdateType.Greater } );
+			allSaveKeys.Add( new SaveKeySignature() { key = SaveKeys.showedEditorHelp } );
+			allSaveKeys.Add( new SaveKeySignature() { key = SaveKeys.option_MusicVolume, defaultVal = 100 } );
+			allSaveKeys.Add( new SaveKeySignature() { key = SaveKeys.option_SFXVolume, defaultVal = 100 } );
+			allSaveKeys.Add( new SaveKeySignature() { key = SaveKeys.disableCloudSave, defaultVal = 0 } );
 			GameState.Instance().mStatsLogic.RegisterSaveKeys(allSaveKeys);
 		}
 	}
@@ -59,7 +59,7 @@ public class SaveGame : MonoBehaviour
 		saveData = keyValues;
 		// A save without the key counts as current, so only a stored version that differs from
 		// globalSaveVersion flags a reset.
-		int loadedSaveVersion = GetInt("gameversion", globalSaveVersion);
+		int loadedSaveVersion = GetInt(SaveKeys.saveFileVersion, globalSaveVersion);
 
 		if( loadedSaveVersion != globalSaveVersion )
 		{
@@ -68,13 +68,13 @@ public class SaveGame : MonoBehaviour
 			saveVersionWasReset = true;
 		}
 		// Written back at once so the next save carries the current version.
-		SetInt("gameversion", globalSaveVersion);
+		SetInt(SaveKeys.saveFileVersion, globalSaveVersion);
 
 		string gameVersionString = GameState.VersionString;
-		string loadedGameVersionString = GetString("gameversionstring", gameVersionString );
+		string loadedGameVersionString = GetString(SaveKeys.gameVersion, gameVersionString );
 		if (loadedGameVersionString != gameVersionString)
 		{
-			SetString("gameversionstring", gameVersionString);
+			SetString(SaveKeys.gameVersion, gameVersionString);
 			// An empty or missing stored string means a first run, which is not reported as a new
 			// version.
 			if (loadedGameVersionString != null && loadedGameVersionString.Length > 0)
