@@ -1,7 +1,6 @@
 using UnityEngine;
 
 
-// --- screen class ---
 public class NGUIScreen_GenericDialog : NGUIScreen_Base
 {
 	public UILabel title;

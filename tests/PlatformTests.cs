@@ -1,4 +1,4 @@
-// Leaderboards (job 5) and PSN services (job 9): boards, paging, day wrap, friends ranks, submit failure, trophies, online save.
+// Leaderboards and PSN services: boards, paging, day wrap, friends ranks, submit failure, trophies, online save.
 using System;
 using System.Collections.Generic;
 using System.IO;

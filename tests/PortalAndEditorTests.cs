@@ -1,4 +1,4 @@
-// Portal worlds (job 7), edit mode and pattern helpers (job 15), developer keys and the version check (job 16).
+// Portal worlds, edit mode and pattern helpers, developer keys and the version check.
 using System;
 using System.Collections.Generic;
 using System.IO;

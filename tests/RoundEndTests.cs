@@ -1,4 +1,4 @@
-// Round end (job 4) and progress saving (job 8); objectives and levels, unlock rules, save merging and resets.
+// Round end and progress saving; objectives and levels, unlock rules, save merging and resets.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 3, 6, 13, 14: a round from the world list, pause, light and fades, craft effects; then the rules they rest on.
+// A round from the world list, pause, light and fades, craft effects; then the rules they rest on.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

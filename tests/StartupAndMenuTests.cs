@@ -1,4 +1,4 @@
-// Start-up, launch menu, screens, dialogs, login, news and strings (jobs 1, 2, 10, 11, 12 and the news fetcher of 16).
+// Start-up, launch menu, screens, dialogs, login, news and strings, and the news fetcher.
 using System;
 using System.Collections.Generic;
 using System.IO;
