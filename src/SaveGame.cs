@@ -295,7 +295,7 @@ public class SaveGame : MonoBehaviour
 					{
 						resVal = ( ((long)remoteVal) < ((long)localVal) ) ? remoteVal : localVal;
 					}
-					else // strings compare ordinally by text
+					else // strings compare by text
 					{
 						// CompareTo here is culture-sensitive, and a tie keeps local.
 						resVal = ( ((string)remoteVal).CompareTo((string)localVal) < 0 ) ? remoteVal : localVal;
@@ -315,7 +315,7 @@ public class SaveGame : MonoBehaviour
 					{
 						resVal = ( ((long)remoteVal) > ((long)localVal) ) ? remoteVal : localVal;
 					}
-					else // strings compare ordinally by text
+					else // strings compare by text
 					{
 						resVal = ( ((string)remoteVal).CompareTo((string)localVal) > 0 ) ? remoteVal : localVal;
 					}
